@@ -14,6 +14,7 @@ namespace zenneTo
         DevicePlatform myPlatform;
         public App()
         {
+            InitializeComponent();
             MainPage = new NavigationPage( new TrackerMainPage());
             
 

@@ -42,8 +42,8 @@ namespace zenneTo
 			username.Text = "";
 			label3.Text = "";
 			myPlatform = DeviceInfo.Platform;
-			image1.Source = ImageSource.FromResource("zenneTo.Images.icons8-user-groups-96.png", null);
-			image2.Source = ImageSource.FromResource("zenneTo.Images.username.png", null);
+			image1.Source = ImageSource.FromResource("zenneTo.Images.icons8-user-groups-96.png", (System.Reflection.Assembly)null);
+			image2.Source = ImageSource.FromResource("zenneTo.Images.username.png", (System.Reflection.Assembly)null);
 			mySubscriptionManager = new SubscriptionManager(myUrl);
 			processOver = false;
 			pricingModel = 0;

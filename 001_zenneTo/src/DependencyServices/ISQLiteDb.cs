@@ -1,0 +1,9 @@
+using SQLite;
+
+namespace zenneTo.DependencyServices
+{
+    public interface ISQLiteDb
+    {
+        SQLiteAsyncConnection GetConnection();
+    }
+}

@@ -1,0 +1,7 @@
+namespace zenneTo.Messages
+{
+    public class AlertListMessage
+    {
+        public string Status { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace zenneTo.Messages
+{
+    public class AndroidCameraSettingsStatusMessage
+    {
+        public bool CameraStatus { get; set; }
+        public bool AudioStatus { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace zenneTo.Messages
+{
+    public class AndroidSettingsQueryMessage
+    {
+        public bool ResponseSent { get; set; }
+    }
+}

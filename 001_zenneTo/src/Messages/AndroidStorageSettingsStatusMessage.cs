@@ -1,0 +1,7 @@
+namespace zenneTo.Messages
+{
+    public class AndroidStorageSettingsStatusMessage
+    {
+        public bool ExternalstorageStatus { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace zenneTo.Messages
+{
+    public class DirectoryCheckMessage
+    {
+        public string System { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace zenneTo.Messages
+{
+    public class DirectoryResponseMessage
+    {
+        public string Directory { get; set; }
+    }
+}

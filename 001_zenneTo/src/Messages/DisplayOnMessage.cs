@@ -1,0 +1,7 @@
+namespace zenneTo.Messages
+{
+    public class DisplayOnMessage
+    {
+        public string DisplayStatus { get; set; }
+    }
+}

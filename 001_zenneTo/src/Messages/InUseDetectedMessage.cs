@@ -1,0 +1,8 @@
+namespace zenneTo.Messages
+{
+    public class InUseDetectedMessage
+    {
+        public bool InUseDetected { get; set; }
+        public System.DateTime InUseStartTime { get; set; }
+    }
+}

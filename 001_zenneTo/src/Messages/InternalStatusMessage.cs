@@ -1,0 +1,7 @@
+namespace zenneTo.Messages
+{
+    public class InternalStatusMessage
+    {
+        public string Status { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace zenneTo.Messages
+{
+    public class NameMessage
+    {
+        public string Name { get; set; }
+        public string Info { get; set; }
+    }
+}

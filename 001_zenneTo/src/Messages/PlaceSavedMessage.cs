@@ -1,0 +1,7 @@
+namespace zenneTo.Messages
+{
+    public class PlaceSavedMessage
+    {
+        public string Status { get; set; }
+    }
+}

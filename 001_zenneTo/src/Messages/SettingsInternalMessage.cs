@@ -1,0 +1,7 @@
+namespace zenneTo.Messages
+{
+    public class SettingsInternalMessage
+    {
+        public string Status { get; set; }
+    }
+}

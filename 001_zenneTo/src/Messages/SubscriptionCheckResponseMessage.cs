@@ -1,0 +1,7 @@
+namespace zenneTo.Messages
+{
+    public class SubscriptionCheckResponseMessage
+    {
+        public string Response { get; set; }
+    }
+}

@@ -1,0 +1,4 @@
+namespace zenneTo.Messages
+{
+    public class TickedEndMessage { }
+}
