@@ -1,7 +1,6 @@
 using Android.App;
 using Android.Content;
 using Android.OS;
-using Android.Widget;
 using zenneTo.Messages;
 using Xamarin.Forms;
 using Android.Graphics;

@@ -1,12 +1,9 @@
 using System;
 using Android.Content;
-using Android.Locations;
 using Android.OS;
 using Android.App;
-using Android.App.Job;
 using Android.Support.V4.App;
 using Android.Runtime;
-using Android.Widget;
 using zenneTo.Messages;
 using Xamarin.Forms;
 using zenneTo.Droid;

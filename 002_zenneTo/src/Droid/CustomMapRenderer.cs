@@ -6,8 +6,6 @@ using Android.Gms.Maps.Model;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Xamarin.Forms.Maps.Android;
-using Android.Views;
-using Android.Views.InputMethods;
 using Android.Graphics;
 using zenneTo.Messages;
 

@@ -12,7 +12,6 @@ using Android.Support.V4.App;
 using Android.Media;
 using Android.Text;
 using Android.Net;
-using Android.Hardware;
 using Xamarin.Forms;
 using Xamarin.Essentials;
 using Xamarin.Forms.Platform;
@@ -28,6 +27,7 @@ using Application = Android.App.Application;
 using Exception = System.Exception;
 using Trace = System.Diagnostics.Trace;
 using Rg.Plugins.Popup;
+[assembly: Dependency(typeof(zenneTo.Droid.SQLiteDb))]
 
 namespace zenneTo.Droid
 {

@@ -1,0 +1,44 @@
+// Plays the phone's part to start zenneTo here and no more: a fresh phone (its data in the folder given, default
+// ./phone-data), AndroidStartup (which starts MainActivity), and the phone's main thread. What the phone shows is
+// printed. The user's touches come from standard input, one a line:
+//   click <name> | type <name> <text> | answer <button> | popup click <name> | popup type <name> <text> | back
+// It ends when the app closes (CloseAppMessage -> FinishAffinity).
+using System;
+using System.Linq;
+using System.Threading;
+using Phone;
+using Xamarin.Forms;
+
+var finished = new ManualResetEventSlim();
+Handset.Boot(args.Length > 0 ? args[0] : "phone-data");
+Handset.AppFinished += finished.Set;
+Handset.Post(() => new zenneTo.AndroidStartup());
+
+new Thread(() =>
+{
+    string line;
+    while ((line = Console.ReadLine()) != null)
+    {
+        var words = line.Trim().Split(' ', 3);
+        Element page = Handset.ShownPage;
+        if (words[0] == "popup" && words.Length > 1)
+        {
+            page = Handset.Popups.LastOrDefault();
+            words = line.Trim().Substring(6).Split(' ', 3);
+        }
+        try
+        {
+            switch (words[0])
+            {
+                case "click": Handset.Run(() => page.FindByName<IButtonController>(words[1]).SendClicked()).Wait(); break;
+                case "type": Handset.Run(() => page.FindByName<InputView>(words[1]).Text = words.Length > 2 ? words[2] : "").Wait(); break;
+                case "answer": Handset.Answer(line.Trim().Substring(7)); break;
+                case "back": Handset.PressBack(); break;
+                default: Console.WriteLine("[phone] ? " + line); break;
+            }
+        }
+        catch (Exception e) { Console.WriteLine("[phone] cannot: " + e.GetBaseException().Message); }
+    }
+}) { IsBackground = true }.Start();
+
+finished.Wait();
