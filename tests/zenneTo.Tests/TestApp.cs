@@ -44,11 +44,40 @@ namespace zenneTo.Tests
         }
 
         /// <summary>A fresh phone with its own data folder, and the app started on it as the phone starts it.</summary>
-        public static async Task StartAsync()
+        public static async Task StartAsync(Models.SystemInfo stored = null)
         {
             Handset.Boot(Path.Combine(Path.GetTempPath(), "zenneto-tests", Guid.NewGuid().ToString("N")));
+            if (stored != null)
+            {
+                var db = new SQLite.SQLiteAsyncConnection(Path.Combine(Handset.DataDir, "Documents", "s234.db5"), true);
+                await db.CreateTableAsync<Models.SystemInfo>();
+                await db.CreateTableAsync<Models.AlertLog>();
+                await db.CreateTableAsync<Models.LocationLog>();
+                await db.InsertAsync(stored);
+            }
             await Handset.Run(() => new AndroidStartup());
             Assert.True(await WaitFor(() => Handset.ShownPage != null), "no page shown");
+        }
+
+        /// <summary>Sets up a group on the service (the first name its admin, the others members), stores this phone's
+        /// group setup as NewSystem/ExistingUser store it, for the first name, and starts the app on its main page.</summary>
+        public static async Task<Models.SystemInfo> StartInGroupAsync(params string[] users)
+        {
+            var password = Guid.NewGuid().ToString("N").Substring(0, 20);
+            var mail = Guid.NewGuid().ToString("N").Substring(0, 8) + "@mail.example";
+            var info = new Models.SystemInfo { GroupPassword = password, UserName = users[0], TrackedUser = true, MonitorUser = true, LastLocationRead = DateTime.Now, GroupSize = 3 };
+            for (var i = 0; i < users.Length; i++)
+            {
+                await PostJson("SetUser", new Dtos.UserDto
+                {
+                    GroupCode = info.GroupCode, GroupPassword = password, UserName = users[i], MailAddress = mail, MyColor = i,
+                    MySymbol = new[] { "red", "blue", "green" }[i % 3] + "_Marker" + users[i].ToUpper()[0] + ".png",
+                    TrackedUser = true, MonitorUser = true, AdminUser = i == 0, GroupSize = 12345, GroupSizeUpdated = 5, Reserved1 = "", Reserved2 = ""
+                });
+                info.GroupCode ??= (await GetJson<Dtos.ResultDto>($"GetGroupCode/{mail}/{users[0]}/{password}")).Result;
+            }
+            await StartAsync(info);
+            return info;
         }
 
         public static async Task<T> WaitPage<T>() where T : Page
