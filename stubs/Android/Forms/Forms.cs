@@ -236,6 +236,7 @@ namespace Phone
             _shownPage?.SendDisappearing();
             _shownPage = page;
             Log("[phone] page shown: " + page.GetType().Name);
+            page.IsPlatformEnabled = true; // else Page.DisplayAlert holds its dialog back
             page.SendAppearing();
             Render(page);
         }
