@@ -402,7 +402,7 @@ namespace zenneTo
             if (batteryAlert != battery1.IsToggled || batteryLimit != batteryLimitTemp)
             {
                 if (batteryAlert) { savingCounter++;  DeleteAlertCloud(battRandomId); }
-                if (battery1.IsToggled) { savingCounter++;  Save_Alert("Battery", "","", batteryLimitTemp); }
+                if (battery1.IsToggled) { savingCounter++;  Save_Alert("Battery alert", "","", batteryLimitTemp); }
             }
 
             if (waveAlert != alert1.IsToggled)
@@ -581,7 +581,7 @@ namespace zenneTo
             a.AlertMainType = alertType;
             a.AlertTimeLimit = 0;
 
-            if (alertType == "Battery") { a.AlertDetailType = ""; a.AlertBatteryLimit = limit; }
+            if (alertType == "Battery alert") { a.AlertDetailType = ""; a.AlertBatteryLimit = limit; }
             if (alertType == "Wave") { a.AlertDetailType = ""; }
             if (alertType == "Move notification") { a.AlertDetailType = alertDetail; a.AlertTimeLimit = 5; }
             if (alertType == "Activity notification") { a.AlertDetailType = alertDetail; a.AlertTimeLimit = 5; }

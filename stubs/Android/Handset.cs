@@ -58,6 +58,7 @@ namespace Phone
             revoked.Clear(); Receivers.Clear(); Services.Clear(); Activities.Clear(); PendingIntents.Clear(); Channels.Clear();
             CurrentActivity = null; Pressable = null; Finished = false; AppFinished = null;
             Plugin.InAppBilling.InAppBillingImplementation.Purchases.Clear();
+            Xamarin.Essentials.Accelerometer.Reset();
             Alarms = new AlarmManager(); Power = new PowerManager(); Notifier = new NotificationManager();
             Application.Context = new Application();
             main = new MainLoop();

@@ -146,6 +146,8 @@ namespace Xamarin.Essentials
             IsMonitoring = true;
         }
         public static void Stop() { IsMonitoring = false; }
+        // a new phone (Handset.Boot): the old phone's listeners go with it
+        public static void Reset() { ReadingChanged = null; ShakeDetected = null; IsMonitoring = false; }
 
         // phone stand-in / test hooks: a reading or a shake, delivered only while monitoring
         public static void Raise(double x, double y, double z)
