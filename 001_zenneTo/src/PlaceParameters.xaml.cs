@@ -71,6 +71,14 @@ namespace zenneTo
           listView.ItemsSource = _placeList;
         }
 
+        // Off the stack it stops taking places, else a later places page's place is saved twice
+        protected override void OnDisappearing()
+        {
+            if (Parent != null) return;
+            MessagingCenter.Unsubscribe<NameMessage>(this, "NameMessage");
+            MessagingCenter.Unsubscribe<PlaceStoreMessage>(this, "PlaceStoreMessage");
+        }
+
         async void RefreshButtons()
         {
             if(aroundMeClicked == true)

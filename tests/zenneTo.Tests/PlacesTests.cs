@@ -1,0 +1,183 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Android.Gms.Maps;
+using Android.Gms.Maps.Model;
+using Phone;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xunit;
+using zenneTo.Dtos;
+using zenneTo.Models;
+using AlarmManager = Android.App.AlarmManager;
+
+namespace zenneTo.Tests
+{
+    // [places]: Anna's places (PlaceParameters, PlaceNames, SetName) and the maps CustomMapRenderer draws (MapPage)
+    public class PlacesTests
+    {
+        SystemInfo info;
+        TrackerMainPage main;
+
+        // Anna (admin) and Bob in a group; Anna's phone is at 61, 25 and has reported once
+        async Task Start()
+        {
+            Geolocation.Location = new Location(61, 25);
+            info = await TestApp.StartInGroupAsync("Anna", "Bob");
+            main = await TestApp.WaitPage<TrackerMainPage>();
+            await Tick(() => Users().Any(u => u.UserName == "Anna" && u.Latitude == 61));
+        }
+
+        UserInfo[] Users() => TestApp.Get<UserInfo[]>(main, "myUsers");
+
+        // the phone's alarm fires until the main page shows what cond asks
+        static async Task Tick(Func<bool> cond)
+        {
+            for (var i = 0; i < 20; i++)
+            {
+                var alarm = await TestApp.Run(() => ((AlarmManager)Android.App.Application.Context.GetSystemService(Android.Content.Context.AlarmService)).Alarms.FirstOrDefault());
+                await TestApp.Run(() => alarm?.Send());
+                if (await TestApp.WaitFor(cond, 1000)) return;
+            }
+            Assert.Fail("not reported");
+        }
+
+        static async Task<T> Open<T>(Page page, string button) where T : Page
+        {
+            await TestApp.Click(page, button);
+            return await TestApp.WaitPage<T>();
+        }
+
+        // the button opens a SetName popup; the text is typed there and OK pressed
+        static async Task Enter(Page page, string button, string text)
+        {
+            await TestApp.Click(page, button);
+            var popup = await TestApp.WaitPopup<SetName>();
+            await TestApp.Run(() => (TestApp.Get<Entry>(popup, "Name1").IsVisible ? TestApp.Get<Entry>(popup, "Name1") : TestApp.Get<Entry>(popup, "Num1")).Text = text);
+            await Tap(popup, "OK");
+            Assert.True(await TestApp.WaitFor(() => !Handset.Popups.Contains(popup)));
+        }
+
+        static Button Find(Element e, string text) => e is Button b && b.Text == text ? b : ((IElementController)e).LogicalChildren.Select(c => Find(c, text)).FirstOrDefault(x => x != null);
+        static Task Tap(Element e, string text) => TestApp.Run(() => ((IButtonController)Find(e, text)).SendClicked());
+
+        // the map the renderer drew for the n-th MapPage shown on this phone
+        static async Task<GoogleMap> Drawn(int n)
+        {
+            await TestApp.WaitPage<MapPage>();
+            Assert.True(await TestApp.WaitFor(() => Handset.Maps.Count == n), "map not drawn");
+            return Handset.Maps[n - 1];
+        }
+
+        static Task Back() => TestApp.Run(() => Handset.ShownPage.Navigation.PopAsync());
+
+        static (double, double) At(LatLng p) => (p.Latitude, p.Longitude);
+
+        static async Task<Place> Listed(PlaceParameters page, string name)
+        {
+            Place place = null;
+            Assert.True(await TestApp.WaitFor(() => (place = ((IEnumerable<Place>)TestApp.Get<ListView>(page, "listView").ItemsSource)?.FirstOrDefault(p => p.PlaceName == name)) != null), name + " not listed");
+            return place;
+        }
+
+        Task<List<PlaceDto>> Stored() => TestApp.GetJson<List<PlaceDto>>($"GetPlaces/{info.GroupCode}/{info.GroupPassword}/Anna");
+
+        [Fact]
+        public async Task AddAPlaceAndMoveItOnTheMap()
+        {
+            await Start();
+            var places = await Open<PlaceParameters>(main, "PlacesButton");
+            Assert.True(await TestApp.WaitFor(() => TestApp.Get<Label>(places, "noplaces").Text == "No places yet defined"));
+
+            var names = await Open<PlaceNames>(places, "PlaceButton");
+            await Enter(names, "placename", "Home");
+            await Enter(names, "range1", "5");
+            await TestApp.Answer("OK", "Place range should be between 20 - 30000 meters");
+            await Enter(names, "range1", "500");
+            await Enter(names, "address", "60.1, 24.9");
+            await TestApp.Click(names, "SaveButton");
+            await TestApp.Answer("OK", "Press few seconds on new location");
+            var map = await Drawn(1);
+            Assert.Equal(((60.1, 24.9), 500d), await TestApp.Run(() => (At(map.Circles.Single().Center), map.Circles.Single().Radius)));
+
+            await TestApp.Run(() => map.LongPress(new LatLng(60.2, 25)));
+            Assert.Equal((60.2, 25d), await TestApp.Run(() => At(map.Circles.Single().Center)));
+            await Back(); // PlaceNames stores the moved place with its address geocoded back, and returns
+            var home = await Listed(places, "Home");
+            Assert.Equal("60.2, 25,  Range: 500 m", home.PlaceAddress);
+            var stored = Assert.Single(await Stored());
+            Assert.Equal(("Home", 60.2, 25d, 500, "60.2, 25"), (stored.PlaceName, stored.Latitude, stored.Longitude, stored.Range, stored.PlaceAddress));
+
+            names = await Open<PlaceNames>(places, "PlaceButton");
+            await Enter(names, "placename", "Home");
+            await TestApp.Answer("OK", "Home is already in use");
+            await Enter(names, "placename", "Work"); // at my current location
+            await Enter(names, "range1", "100");
+            await TestApp.Run(() => TestApp.Get<CheckBox>(names, "mylocation").IsChecked = true);
+            Assert.True(await TestApp.WaitFor(() => TestApp.Get<Button>(names, "address").Text == "61, 25"));
+            await TestApp.Click(names, "SaveButton");
+            await TestApp.Answer("OK", "Press few seconds on new location");
+            map = await Drawn(2);
+            Assert.Equal(((61d, 25d), 100d), await TestApp.Run(() => (At(map.Circles.Single().Center), map.Circles.Single().Radius)));
+            await Back();
+            Assert.Equal("61, 25,  Range: 100 m", (await Listed(places, "Work")).PlaceAddress);
+            Assert.Empty(Handset.Errors);
+        }
+
+        [Fact]
+        public async Task AroundMeShownOnTheMapThenDeleted()
+        {
+            await Start();
+            await Tap(await Open<PlaceParameters>(main, "PlacesButton"), "Back");
+            await TestApp.WaitPage<TrackerMainPage>();
+            var places = await Open<PlaceParameters>(main, "PlacesButton");
+            await Enter(places, "AroundMeButton", "10");
+            await TestApp.Answer("OK", "Place range should be between 20 - 30000 meters");
+            await Enter(places, "AroundMeButton", "300");
+            var place = await Listed(places, "Around Me");
+            Assert.Equal("My current location as center of place", place.PlaceAddress);
+
+            await TestApp.Run(() => TestApp.Get<ListView>(places, "listView").SelectedItem = place);
+            await TestApp.Answer("SHOW Around Me ON MAP");
+            var map = await Drawn(1);
+            Assert.Equal(((61d, 25d), 300d, "Around Me"), await TestApp.Run(() => (At(map.Circles.Single().Center), map.Circles.Single().Radius, map.Markers.Single().Title)));
+            await Back();
+
+            await TestApp.WaitPage<PlaceParameters>();
+            await TestApp.Run(() => TestApp.Get<ListView>(places, "listView").SelectedItem = place);
+            await TestApp.Answer("Delete Place");
+            await TestApp.Answer("Yes", "Deleting Around Me");
+            Assert.True(await TestApp.WaitFor(() => !((IEnumerable<Place>)TestApp.Get<ListView>(places, "listView").ItemsSource).Contains(place)));
+            Assert.Empty(await Stored());
+            Assert.Empty(Handset.Errors);
+        }
+
+        [Fact]
+        public async Task MapsOfTheGroupAndOfARoute()
+        {
+            await Start();
+            foreach (var lat in new[] { 60.1, 60.2 })
+            {
+                await TestApp.PostJson("SetLocation", new LocationDto { GroupCode = info.GroupCode, GroupPassword = info.GroupPassword, UserName = "Bob", Latitude = lat, Longitude = 24, GpsOk = true, Time = DateTime.UtcNow });
+                await Tick(() => Users().Any(u => u.UserName == "Bob" && u.Latitude == lat));
+            }
+            await TestApp.Click(main, "MapButton");
+            var map = await Drawn(1);
+            Assert.Equal(new[] { ("Anna", (61d, 25d), "red_MarkerA"), ("Bob", (60.2, 24d), "blue_MarkerB") },
+                await TestApp.Run(() => map.Markers.Select(m => (m.Title, At(m.Position), m.Icon.Bitmap.Name)).OrderBy(m => m.Title).ToArray()));
+            await Back();
+
+            await TestApp.WaitPage<TrackerMainPage>();
+            await TestApp.Run(() => { var list = TestApp.Get<ListView>(main, "listView"); list.SelectedItem = ((IEnumerable<UserView>)list.ItemsSource).First(v => v.UserName == "Bob"); });
+            var history = await Open<LocationHistory>(main, "LocationHistoryButton");
+            await TestApp.Run(() => TestApp.Get<TimePicker>(history, "startTimePicker").Time = TimeSpan.Zero);
+            await TestApp.Click(history, "OkButton");
+            map = await Drawn(2);
+            Assert.Equal(new[] { (60.1, 24d), (60.2, 24d) }, await TestApp.Run(() => map.Polylines.Single().Points.Select(At).ToArray()));
+            Assert.Equal(new[] { ("red_MarkerS", (60.1, 24d)), ("red_MarkerE", (60.2, 24d)) },
+                await TestApp.Run(() => map.Markers.Select(m => (m.Icon.Bitmap.Name, At(m.Position))).ToArray()));
+            Assert.Empty(Handset.Errors);
+        }
+    }
+}
