@@ -87,6 +87,7 @@ namespace zenneTo
                 listView.SelectedItem = null;
                 return;
             }
+            myTempList[0] = new UserInfo { UserName = myTempList[0].UserName, MySymbol = myTempList[0].MySymbol, Latitude = videoHistoryList[index].Latitude, Longitude = videoHistoryList[index].Longitude };
             var action = await DisplayActionSheet(null, "CANCEL", null, "SHOW LOCATION", "SHOW VIDEO");
             if (action == "SHOW VIDEO")
             {
