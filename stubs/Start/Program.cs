@@ -1,7 +1,8 @@
 // Plays the phone's part to start zenneTo here and no more: a fresh phone (its data in the folder given, default
 // ./phone-data), AndroidStartup (which starts MainActivity), and the phone's main thread. What the phone shows is
 // printed. The user's touches come from standard input, one a line:
-//   click <name> | type <name> <text> | answer <button> | popup click <name> | popup type <name> <text> | back
+//   click <name or button text> | type <name> <text> | check <name> | answer <button> | back
+//   (popup click/type/check ... acts on the top popup)
 // It ends when the app closes (CloseAppMessage -> FinishAffinity).
 using System;
 using System.Linq;
@@ -30,7 +31,8 @@ new Thread(() =>
         {
             switch (words[0])
             {
-                case "click": Handset.Run(() => page.FindByName<IButtonController>(words[1]).SendClicked()).Wait(); break;
+                case "click": Handset.Run(() => (page.FindByName<IButtonController>(line.Trim().Substring(6)) ?? Find<Button>(page, b => b.Text == line.Trim().Substring(6))).SendClicked()).Wait(); break;
+                case "check": Handset.Run(() => page.FindByName<CheckBox>(words[1]).IsChecked ^= true).Wait(); break;
                 case "type": Handset.Run(() => page.FindByName<InputView>(words[1]).Text = words.Length > 2 ? words[2] : "").Wait(); break;
                 case "answer": Handset.Answer(line.Trim().Substring(7)); break;
                 case "back": Handset.PressBack(); break;
@@ -42,3 +44,6 @@ new Thread(() =>
 }) { IsBackground = true }.Start();
 
 finished.Wait();
+
+static T Find<T>(Element element, Func<T, bool> match) where T : Element
+    => element is T t && match(t) ? t : ((IElementController)element).LogicalChildren.Select(c => Find(c, match)).FirstOrDefault(f => f != null);
