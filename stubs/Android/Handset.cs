@@ -45,7 +45,7 @@ namespace Phone
         static partial void OnBoot();
 
         /// <summary>A fresh phone: HOME = dataDir (so MyDocuments, where the app keeps its SQLite file, is dataDir/Documents),
-        /// a new application context and main thread, nothing running.</summary>
+        /// a new application context and main thread, nothing running, no position fix, a full battery.</summary>
         public static void Boot(string dataDir)
         {
             main?.Stop();
@@ -59,6 +59,8 @@ namespace Phone
             CurrentActivity = null; Pressable = null; Finished = false; AppFinished = null;
             Plugin.InAppBilling.InAppBillingImplementation.Purchases.Clear();
             Xamarin.Essentials.Accelerometer.Reset();
+            Xamarin.Essentials.Geolocation.Location = null; Xamarin.Essentials.Battery.ChargeLevel = 1.0;
+            Xamarin.Essentials.Browser.Opened.Clear(); Xamarin.Essentials.Launcher.Opened.Clear();
             Alarms = new AlarmManager(); Power = new PowerManager(); Notifier = new NotificationManager();
             Application.Context = new Application();
             main = new MainLoop();

@@ -91,9 +91,12 @@ namespace Xamarin.Essentials
 
     public static class Browser
     {
+        // every address opened, for tests (a new phone clears it)
+        public static List<string> Opened { get; } = new List<string>();
         public static Task OpenAsync(string uri) => OpenAsync(uri, BrowserLaunchMode.SystemPreferred);
         public static Task OpenAsync(string uri, BrowserLaunchMode mode)
         {
+            Opened.Add(uri);
             Console.WriteLine("[phone] browser opens: " + uri);
             return Task.CompletedTask;
         }
@@ -109,13 +112,17 @@ namespace Xamarin.Essentials
 
     public static class Launcher
     {
+        // every address or file path opened, for tests (a new phone clears it)
+        public static List<string> Opened { get; } = new List<string>();
         public static Task OpenAsync(string uri)
         {
+            Opened.Add(uri);
             Console.WriteLine("[phone] launcher opens: " + uri);
             return Task.CompletedTask;
         }
         public static Task OpenAsync(OpenFileRequest request)
         {
+            Opened.Add(request.File?.FullPath);
             Console.WriteLine("[phone] launcher opens file: " + request.File?.FullPath);
             return Task.CompletedTask;
         }

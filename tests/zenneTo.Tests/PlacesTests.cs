@@ -10,7 +10,6 @@ using Xamarin.Forms;
 using Xunit;
 using zenneTo.Dtos;
 using zenneTo.Models;
-using AlarmManager = Android.App.AlarmManager;
 
 namespace zenneTo.Tests
 {
@@ -23,8 +22,7 @@ namespace zenneTo.Tests
         // Anna (admin) and Bob in a group; Anna's phone is at 61, 25 and has reported once
         async Task Start()
         {
-            Geolocation.Location = new Location(61, 25);
-            info = await TestApp.StartInGroupAsync("Anna", "Bob");
+            info = await TestApp.StartInGroupAsync(new Location(61, 25), "Anna", "Bob");
             main = await TestApp.WaitPage<TrackerMainPage>();
             await Tick(() => Users().Any(u => u.UserName == "Anna" && u.Latitude == 61));
         }
@@ -36,31 +34,11 @@ namespace zenneTo.Tests
         {
             for (var i = 0; i < 20; i++)
             {
-                var alarm = await TestApp.Run(() => ((AlarmManager)Android.App.Application.Context.GetSystemService(Android.Content.Context.AlarmService)).Alarms.FirstOrDefault());
-                await TestApp.Run(() => alarm?.Send());
+                await TestApp.Run(() => TestApp.Alarm()?.Send());
                 if (await TestApp.WaitFor(cond, 1000)) return;
             }
             Assert.Fail("not reported");
         }
-
-        static async Task<T> Open<T>(Page page, string button) where T : Page
-        {
-            await TestApp.Click(page, button);
-            return await TestApp.WaitPage<T>();
-        }
-
-        // the button opens a SetName popup; the text is typed there and OK pressed
-        static async Task Enter(Page page, string button, string text)
-        {
-            await TestApp.Click(page, button);
-            var popup = await TestApp.WaitPopup<SetName>();
-            await TestApp.Run(() => (TestApp.Get<Entry>(popup, "Name1").IsVisible ? TestApp.Get<Entry>(popup, "Name1") : TestApp.Get<Entry>(popup, "Num1")).Text = text);
-            await Tap(popup, "OK");
-            Assert.True(await TestApp.WaitFor(() => !Handset.Popups.Contains(popup)));
-        }
-
-        static Button Find(Element e, string text) => e is Button b && b.Text == text ? b : ((IElementController)e).LogicalChildren.Select(c => Find(c, text)).FirstOrDefault(x => x != null);
-        static Task Tap(Element e, string text) => TestApp.Run(() => ((IButtonController)Find(e, text)).SendClicked());
 
         // the map the renderer drew for the n-th MapPage shown on this phone
         static async Task<GoogleMap> Drawn(int n)
@@ -70,14 +48,12 @@ namespace zenneTo.Tests
             return Handset.Maps[n - 1];
         }
 
-        static Task Back() => TestApp.Run(() => Handset.ShownPage.Navigation.PopAsync());
-
         static (double, double) At(LatLng p) => (p.Latitude, p.Longitude);
 
         static async Task<Place> Listed(PlaceParameters page, string name)
         {
             Place place = null;
-            Assert.True(await TestApp.WaitFor(() => (place = ((IEnumerable<Place>)TestApp.Get<ListView>(page, "listView").ItemsSource)?.FirstOrDefault(p => p.PlaceName == name)) != null), name + " not listed");
+            Assert.True(await TestApp.WaitFor(() => (place = TestApp.ListItems<Place>(page)?.FirstOrDefault(p => p.PlaceName == name)) != null), name + " not listed");
             return place;
         }
 
@@ -87,15 +63,15 @@ namespace zenneTo.Tests
         public async Task AddAPlaceAndMoveItOnTheMap()
         {
             await Start();
-            var places = await Open<PlaceParameters>(main, "PlacesButton");
+            var places = await TestApp.Open<PlaceParameters>(main, "PlacesButton");
             Assert.True(await TestApp.WaitFor(() => TestApp.Get<Label>(places, "noplaces").Text == "No places yet defined"));
 
-            var names = await Open<PlaceNames>(places, "PlaceButton");
-            await Enter(names, "placename", "Home");
-            await Enter(names, "range1", "5");
+            var names = await TestApp.Open<PlaceNames>(places, "PlaceButton");
+            await TestApp.Enter(names, "placename", "Home");
+            await TestApp.Enter(names, "range1", "5");
             await TestApp.Answer("OK", "Place range should be between 20 - 30000 meters");
-            await Enter(names, "range1", "500");
-            await Enter(names, "address", "60.1, 24.9");
+            await TestApp.Enter(names, "range1", "500");
+            await TestApp.Enter(names, "address", "60.1, 24.9");
             await TestApp.Click(names, "SaveButton");
             await TestApp.Answer("OK", "Press few seconds on new location");
             var map = await Drawn(1);
@@ -103,24 +79,24 @@ namespace zenneTo.Tests
 
             await TestApp.Run(() => map.LongPress(new LatLng(60.2, 25)));
             Assert.Equal((60.2, 25d), await TestApp.Run(() => At(map.Circles.Single().Center)));
-            await Back(); // PlaceNames stores the moved place with its address geocoded back, and returns
+            await TestApp.Back(); // PlaceNames stores the moved place with its address geocoded back, and returns
             var home = await Listed(places, "Home");
             Assert.Equal("60.2, 25,  Range: 500 m", home.PlaceAddress);
             var stored = Assert.Single(await Stored());
             Assert.Equal(("Home", 60.2, 25d, 500, "60.2, 25"), (stored.PlaceName, stored.Latitude, stored.Longitude, stored.Range, stored.PlaceAddress));
 
-            names = await Open<PlaceNames>(places, "PlaceButton");
-            await Enter(names, "placename", "Home");
+            names = await TestApp.Open<PlaceNames>(places, "PlaceButton");
+            await TestApp.Enter(names, "placename", "Home");
             await TestApp.Answer("OK", "Home is already in use");
-            await Enter(names, "placename", "Work"); // at my current location
-            await Enter(names, "range1", "100");
+            await TestApp.Enter(names, "placename", "Work"); // at my current location
+            await TestApp.Enter(names, "range1", "100");
             await TestApp.Run(() => TestApp.Get<CheckBox>(names, "mylocation").IsChecked = true);
             Assert.True(await TestApp.WaitFor(() => TestApp.Get<Button>(names, "address").Text == "61, 25"));
             await TestApp.Click(names, "SaveButton");
             await TestApp.Answer("OK", "Press few seconds on new location");
             map = await Drawn(2);
             Assert.Equal(((61d, 25d), 100d), await TestApp.Run(() => (At(map.Circles.Single().Center), map.Circles.Single().Radius)));
-            await Back();
+            await TestApp.Back();
             Assert.Equal("61, 25,  Range: 100 m", (await Listed(places, "Work")).PlaceAddress);
             Assert.Empty(Handset.Errors);
         }
@@ -129,12 +105,12 @@ namespace zenneTo.Tests
         public async Task AroundMeShownOnTheMapThenDeleted()
         {
             await Start();
-            await Tap(await Open<PlaceParameters>(main, "PlacesButton"), "Back");
+            await TestApp.Tap(await TestApp.Open<PlaceParameters>(main, "PlacesButton"), "Back");
             await TestApp.WaitPage<TrackerMainPage>();
-            var places = await Open<PlaceParameters>(main, "PlacesButton");
-            await Enter(places, "AroundMeButton", "10");
+            var places = await TestApp.Open<PlaceParameters>(main, "PlacesButton");
+            await TestApp.Enter(places, "AroundMeButton", "10");
             await TestApp.Answer("OK", "Place range should be between 20 - 30000 meters");
-            await Enter(places, "AroundMeButton", "300");
+            await TestApp.Enter(places, "AroundMeButton", "300");
             var place = await Listed(places, "Around Me");
             Assert.Equal("My current location as center of place", place.PlaceAddress);
 
@@ -142,13 +118,13 @@ namespace zenneTo.Tests
             await TestApp.Answer("SHOW Around Me ON MAP");
             var map = await Drawn(1);
             Assert.Equal(((61d, 25d), 300d, "Around Me"), await TestApp.Run(() => (At(map.Circles.Single().Center), map.Circles.Single().Radius, map.Markers.Single().Title)));
-            await Back();
+            await TestApp.Back();
 
             await TestApp.WaitPage<PlaceParameters>();
             await TestApp.Run(() => TestApp.Get<ListView>(places, "listView").SelectedItem = place);
             await TestApp.Answer("Delete Place");
             await TestApp.Answer("Yes", "Deleting Around Me");
-            Assert.True(await TestApp.WaitFor(() => !((IEnumerable<Place>)TestApp.Get<ListView>(places, "listView").ItemsSource).Contains(place)));
+            Assert.True(await TestApp.WaitFor(() => !TestApp.ListItems<Place>(places).Contains(place)));
             Assert.Empty(await Stored());
             Assert.Empty(Handset.Errors);
         }
@@ -166,11 +142,11 @@ namespace zenneTo.Tests
             var map = await Drawn(1);
             Assert.Equal(new[] { ("Anna", (61d, 25d), "red_MarkerA"), ("Bob", (60.2, 24d), "blue_MarkerB") },
                 await TestApp.Run(() => map.Markers.Select(m => (m.Title, At(m.Position), m.Icon.Bitmap.Name)).OrderBy(m => m.Title).ToArray()));
-            await Back();
+            await TestApp.Back();
 
             await TestApp.WaitPage<TrackerMainPage>();
-            await TestApp.Run(() => { var list = TestApp.Get<ListView>(main, "listView"); list.SelectedItem = ((IEnumerable<UserView>)list.ItemsSource).First(v => v.UserName == "Bob"); });
-            var history = await Open<LocationHistory>(main, "LocationHistoryButton");
+            await TestApp.SelectUser(main, "Bob");
+            var history = await TestApp.Open<LocationHistory>(main, "LocationHistoryButton");
             await TestApp.Run(() => TestApp.Get<TimePicker>(history, "startTimePicker").Time = TimeSpan.Zero);
             await TestApp.Click(history, "OkButton");
             map = await Drawn(2);

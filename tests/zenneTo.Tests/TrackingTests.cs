@@ -9,8 +9,6 @@ using Xamarin.Forms;
 using Xunit;
 using zenneTo.Dtos;
 using zenneTo.Models;
-using AlarmManager = Android.App.AlarmManager;
-using Context = Android.Content.Context;
 
 namespace zenneTo.Tests
 {
@@ -26,10 +24,8 @@ namespace zenneTo.Tests
         // Bob made the group in the cloud and Anna (premium unless told) joined it; her phone holds what the join flow stores
         async Task Start(int subscription = 1, params AlertDto[] alerts)
         {
-            var mail = Guid.NewGuid().ToString("N") + "@mail.example";
-            await TestApp.PostJson("SetUser", new UserDto { GroupPassword = Pw, UserName = "Bob", MailAddress = mail, AdminUser = true, MySymbol = "blue_MarkerB.png" });
-            code = (await TestApp.GetJson<ResultDto>($"GetGroupCode/{mail}/Bob/{Pw}")).Result;
-            await TestApp.PostJson("SetUser", new UserDto { GroupCode = code, GroupPassword = Pw, UserName = "Anna", MySymbol = "red_MarkerA.png", SubscriptionType = subscription });
+            code = await TestApp.CreateGroupAsync(new UserDto { GroupPassword = Pw, UserName = "Bob", AdminUser = true, MySymbol = "blue_MarkerB.png" },
+                new UserDto { UserName = "Anna", MySymbol = "red_MarkerA.png", SubscriptionType = subscription });
             await TestApp.PostJson("SetPlace", new PlaceDto { GroupCode = code, GroupPassword = Pw, UserName = "Anna", PlaceName = "Home", Latitude = 60, Longitude = 24, Range = 100, RandomId = "1" });
             await TestApp.PostJson("SetPlace", new PlaceDto { GroupCode = code, GroupPassword = Pw, UserName = "Anna", PlaceName = "Around Me", Range = 500, RandomId = "2" });
             foreach (var a in alerts)
@@ -37,16 +33,11 @@ namespace zenneTo.Tests
                 (a.GroupCode, a.GroupPassword, a.UserName, a.AlertUser, a.RandomId) = (code, Pw, "Anna", "Bob", Guid.NewGuid().ToString("N"));
                 await TestApp.PostJson("AddAlert", a);
             }
-            Geolocation.Location = new Location(61, 25);
-            Battery.ChargeLevel = 0.5;
-            await TestApp.StartAsync(new SystemInfo { GroupCode = code, GroupPassword = Pw, UserName = "Anna", TrackedUser = true, GroupSize = 3 });
+            await TestApp.StartAsync(TestApp.JoinedSystemInfo(code, Pw, "Anna"), new Location(61, 25), 0.5);
             main = await TestApp.WaitPage<TrackerMainPage>();
-            Assert.True(await TestApp.WaitFor(() => Alarm() != null && (receiver = TestApp.Get<object>(main, "myLocationReceiver")) != null));
+            Assert.True(await TestApp.WaitFor(() => TestApp.Alarm() != null && (receiver = TestApp.Get<object>(main, "myLocationReceiver")) != null));
             receiver.GetType().GetEvent("UsersUpdated").AddEventHandler(receiver, new Action(() => bobAtUpdate = Bob().LastSeen));
         }
-
-        static Android.App.PendingIntent Alarm()
-            => ((AlarmManager)Android.App.Application.Context.GetSystemService(Context.AlarmService)).Alarms.FirstOrDefault();
 
         List<UserInfo> Users() => (List<UserInfo>)receiver.GetType().GetField("Users").GetValue(receiver);
         UserInfo Bob() => Users().FirstOrDefault(u => u.UserName == "Bob") ?? new UserInfo();
@@ -57,32 +48,19 @@ namespace zenneTo.Tests
             var time = DateTime.UtcNow.AddMinutes(-minutesAgo);
             await TestApp.PostJson("SetLocation", new LocationDto { GroupCode = code, GroupPassword = Pw, UserName = "Bob", Latitude = lat, Longitude = lon, Altitude = 12,
                 Battery = battery, Moving = moving, InUse = inUse, PressAlert = press, AlertType = "", GpsOk = true, Time = time });
-            await TestApp.Run(() => Alarm().Send());
+            await TestApp.FireAlarm();
             Assert.True(await TestApp.WaitFor(() => Math.Abs((bobAtUpdate - time.ToLocalTime()).TotalMilliseconds) < 1), "report not read");
             Assert.Empty(Handset.Errors);
         }
 
-        async Task<T> Open<T>(string button) where T : Page
+        async Task<T> OpenForBob<T>(string button) where T : Page
         {
-            await TestApp.Run(() => { var list = TestApp.Get<ListView>(main, "listView"); list.SelectedItem = ((IEnumerable<UserView>)list.ItemsSource).First(v => v.UserName == "Bob"); });
-            await TestApp.Click(main, button);
-            return await TestApp.WaitPage<T>();
+            await TestApp.SelectUser(main, "Bob");
+            return await TestApp.Open<T>(main, button);
         }
 
-        static T Find<T>(Element e, Func<T, bool> f) where T : Element
-            => e is T t && f(t) ? t : ((IElementController)e).LogicalChildren.Select(c => Find(c, f)).FirstOrDefault(x => x != null);
-
-        static Task Back(Page page) => TestApp.Run(() => Find<Button>(page, b => b.Text == "Back").SendClicked());
-
-        async Task<LocationDto> Reported(string user) => (await TestApp.GetJson<List<LocationDto>>($"GetLocations/{code}/{Pw}/Anna")).FirstOrDefault(l => l.UserName == user);
-
-        // Anna's latest report in the cloud, polled until cond holds (not on the phone's main thread: the request awaits)
-        async Task<bool> AnnaReported(Func<LocationDto, bool> cond)
-        {
-            for (var i = 0; i < 100; i++, await Task.Delay(100))
-                if (await Reported("Anna") is LocationDto l && cond(l)) return true;
-            return false;
-        }
+        // Anna's latest report in the cloud, once cond holds (null if it does not)
+        Task<LocationDto> AnnaReport(Func<LocationDto, bool> cond) => TestApp.WaitReport(code, Pw, "Anna", cond);
 
         static bool Logged(List<string> log, Func<List<string>, bool> cond) { lock (log) return cond(log); }
 
@@ -95,14 +73,14 @@ namespace zenneTo.Tests
             {
                 await Start();
                 await Report(60.1, 24);
-                Assert.True(await TestApp.WaitFor(() => ((IEnumerable<UserView>)TestApp.Get<ListView>(main, "listView").ItemsSource).Any(v => v.UserName == "Bob" && v.GeneralInfo.Contains("80 %"))));
-                Assert.True(await AnnaReported(l => (l.Latitude, l.Longitude, l.Battery) == (61.0, 25.0, 50)));
+                Assert.True(await TestApp.WaitFor(() => TestApp.ListItems<UserView>(main).Any(v => v.UserName == "Bob" && v.GeneralInfo.Contains("80 %"))));
+                Assert.NotNull(await AnnaReport(l => (l.Latitude, l.Longitude, l.Battery) == (61.0, 25.0, 50)));
                 Assert.True(Logged(log, g => g.Any(l => l.Contains("wake lock released"))));
 
                 // Settings' tracking off: the report carries no position
                 await TestApp.PostJson("SetOperationalMode", new UserDto { GroupCode = code, GroupPassword = Pw, UserName = "Anna", Reserved1 = "000" });
                 await Report(60.1, 24);
-                Assert.True(await AnnaReported(l => l.Latitude == 0));
+                Assert.NotNull(await AnnaReport(l => l.Latitude == 0));
             }
             finally { Handset.Log = Console.WriteLine; }
         }
@@ -111,37 +89,37 @@ namespace zenneTo.Tests
         public async Task AlertSettingsAreSavedForPremiumAndRefusedForFree()
         {
             await Start();
-            var page = await Open<AlertList2>("AlertsButton");
+            var page = await OpenForBob<AlertList2>("AlertsButton");
             Assert.True(await TestApp.WaitFor(() => TestApp.Get<Label>(page, "batterytext1").Text == "Battery alert" && TestApp.Get<ListView>(page, "placeAlertView").ItemsSource != null));
             await TestApp.Run(() => TestApp.Get<Switch>(page, "battery1").IsToggled = true);
             var popup = await TestApp.WaitPopup<SetName>();
             await TestApp.Type(popup, "Num1", "20");
-            await TestApp.Run(() => Find<Button>(popup, b => b.Text == "OK").SendClicked());
+            await TestApp.Tap(popup, "OK");
             await TestApp.Run(() =>
             {
                 foreach (var name in new[] { "alert1", "movestarted", "usestarted", "useended" }) TestApp.Get<Switch>(page, name).IsToggled = true;
-                ((IEnumerable<PlaceView>)TestApp.Get<ListView>(page, "placeAlertView").ItemsSource).First(p => p.Description == "Home: Arrive").IsSelected = true;
+                TestApp.ListItems<PlaceView>(page, "placeAlertView").First(p => p.Description == "Home: Arrive").IsSelected = true;
             });
-            await Back(page);
+            await TestApp.Tap(page, "Back");
             await TestApp.WaitPage<TrackerMainPage>();
             var saved = await TestApp.GetJson<List<AlertDto>>($"GetAlerts/{code}/{Pw}/Anna/Bob");
             Assert.Equal(new[] { "Activity notification:Start/end use:0:", "Battery alert::20:", "Button/shake alert::0:", "Move notification:Start moving:0:", "Place notification:Enter notification:0:Home" },
                 saved.Select(a => $"{a.AlertMainType}:{a.AlertDetailType}:{a.AlertBatteryLimit}:{a.PlaceName}").OrderBy(s => s, StringComparer.Ordinal));
 
             // read back, and the battery alert taken off
-            page = await Open<AlertList2>("AlertsButton");
+            page = await OpenForBob<AlertList2>("AlertsButton");
             Assert.True(await TestApp.WaitFor(() => TestApp.Get<Label>(page, "batterytext1").Text == "Battery alert (20%)" && TestApp.Get<Switch>(page, "alert1").IsToggled));
             await TestApp.Run(() => TestApp.Get<Switch>(page, "battery1").IsToggled = false);
-            await Back(page);
+            await TestApp.Tap(page, "Back");
             await TestApp.WaitPage<TrackerMainPage>();
             Assert.DoesNotContain(await TestApp.GetJson<List<AlertDto>>($"GetAlerts/{code}/{Pw}/Anna/Bob"), a => a.AlertMainType == "Battery alert");
 
             // FREE: refused
             await Start(subscription: 0);
-            page = await Open<AlertList2>("AlertsButton");
+            page = await OpenForBob<AlertList2>("AlertsButton");
             Assert.True(await TestApp.WaitFor(() => TestApp.Get<ListView>(page, "placeAlertView").ItemsSource != null));
             await TestApp.Run(() => TestApp.Get<Switch>(page, "alert1").IsToggled = true);
-            await Back(page);
+            await TestApp.Tap(page, "Back");
             await TestApp.Answer("No", "FREE version");
             await TestApp.WaitPage<TrackerMainPage>();
             Assert.Empty(await TestApp.GetJson<List<AlertDto>>($"GetAlerts/{code}/{Pw}/Anna/Bob"));
@@ -175,11 +153,11 @@ namespace zenneTo.Tests
         {
             await Start(1, new AlertDto { AlertMainType = "Battery alert", AlertDetailType = "", PlaceName = "", AlertBatteryLimit = 20 });
             await Report(60.3, 24.3, battery: 10);
-            var history = await Open<AlertHistory>("AlertHistoryButton");
+            var history = await OpenForBob<AlertHistory>("AlertHistoryButton");
             await TestApp.Run(() => TestApp.Get<TimePicker>(history, "startTimePicker").Time = TimeSpan.Zero);
             await TestApp.Click(history, "OkButton");
             var list = await TestApp.WaitPage<AlertHistoryList>();
-            var views = await TestApp.Run(() => ((IEnumerable<UserView>)TestApp.Get<ListView>(list, "listView").ItemsSource).ToList());
+            var views = await TestApp.Run(() => TestApp.ListItems<UserView>(list).ToList());
             Assert.Equal("Bob : LOW BATTERY ALERT!!!", Assert.Single(views).GeneralInfo);
             await TestApp.Run(() => TestApp.Get<ListView>(list, "listView").SelectedItem = views[0]);
             var map = await TestApp.WaitPage<MapPage>();
@@ -192,7 +170,7 @@ namespace zenneTo.Tests
             await Start();
             await Report(60.1, 24);
             await Report(60.2, 24);
-            var history = await Open<LocationHistory>("LocationHistoryButton");
+            var history = await OpenForBob<LocationHistory>("LocationHistoryButton");
             await TestApp.Click(history, "OkButton");
             await TestApp.Answer("Ok", "No locations found.");
             await TestApp.Run(() => TestApp.Get<TimePicker>(history, "startTimePicker").Time = TimeSpan.Zero);
@@ -210,11 +188,11 @@ namespace zenneTo.Tests
             foreach (var old in new[] { true, false })
             {
                 await Report(60.1, 24, minutesAgo: old ? 60 : 0);
-                var details = await Open<DetailReport>("DetailsButton");
+                var details = await OpenForBob<DetailReport>("DetailsButton");
                 var shown = await TestApp.Run(() => (TestApp.Get<Label>(details, "LastSeenAlert").IsVisible, TestApp.Get<Label>(details, "LastSeen").IsVisible,
                     TestApp.Get<Label>(details, "Status").Text, TestApp.Get<Label>(details, "Battery1").Text, TestApp.Get<Label>(details, "Lastalert").Text));
                 Assert.Equal((old, !old, "Not moving", "80 %", "No alerts yet"), shown);
-                await TestApp.Run(() => details.Navigation.PopAsync());
+                await TestApp.Back();
                 await TestApp.WaitPage<TrackerMainPage>();
             }
         }
@@ -228,27 +206,27 @@ namespace zenneTo.Tests
             {
                 await Start();
                 // ScreenListener: a shake with the screen off is no alert; with it on it is (ForegroundService), as is the notification button (AlertPressed)
-                Assert.True(await AnnaReported(l => true));
+                Assert.NotNull(await AnnaReport(l => true));
                 Handset.ScreenOff();
                 await TestApp.Run(() => { for (var i = 0; i < 6; i++) Accelerometer.Shake(); });
                 await Task.Delay(500);
-                Assert.False((await Reported("Anna")).PressAlert);
+                Assert.False((await AnnaReport(l => true)).PressAlert);
                 Handset.ScreenOn();
                 await TestApp.Run(() => { for (var i = 0; i < 6; i++) Accelerometer.Shake(); });
-                Assert.True(await AnnaReported(l => l.PressAlert));
-                var pressed = (await Reported("Anna")).PressTime;
+                Assert.NotNull(await AnnaReport(l => l.PressAlert));
+                var pressed = (await AnnaReport(l => true)).PressTime;
                 Handset.PressNotificationAction();
-                Assert.True(await AnnaReported(l => l.PressTime > pressed));
+                Assert.NotNull(await AnnaReport(l => l.PressTime > pressed));
 
                 // ShutdownReceiver ends the service and its alarm; RestartReceiver starts it again
                 Handset.Shutdown();
-                Assert.True(await TestApp.WaitFor(() => Alarm() == null && Logged(log, g => g.Contains("[phone] service stopped: ForegroundService"))));
+                Assert.True(await TestApp.WaitFor(() => TestApp.Alarm() == null && Logged(log, g => g.Contains("[phone] service stopped: ForegroundService"))));
                 var restart = typeof(zenneTo.Droid.MainActivity).Assembly.GetType("zenneTo.Droid.RestartReceiver");
                 await TestApp.Run(() => Android.App.Application.Context.SendBroadcast(new Intent(Android.App.Application.Context, restart)));
                 Assert.True(await TestApp.WaitFor(() => Logged(log, g => g.Count(l => l == "[phone] service started: ForegroundService") == 2)));
 
                 // BootReceiver starts the app on a phone's boot
-                Handset.Boot(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "zenneto-tests", Guid.NewGuid().ToString("N")));
+                Handset.Boot(TestApp.NewDataDir());
                 Handset.BootCompleted();
                 Assert.True(await TestApp.WaitFor(() => Handset.CurrentActivity is zenneTo.Droid.MainActivity && Handset.ShownPage != null));
             }
