@@ -1,7 +1,7 @@
 // Plays the phone's part to start zenneTo here and no more: a fresh phone (its data in the folder given, default
 // ./phone-data), AndroidStartup (which starts MainActivity), and the phone's main thread. What the phone shows is
 // printed. The user's touches come from standard input, one a line:
-//   click <name or button text> | type <name> <text> | check <name> | answer <button> | back
+//   click <name or button text> | type <name> <text> | check <name> | select <list row text> | answer <button> | back
 //   (popup click/type/check ... acts on the top popup)
 // It ends when the app closes (CloseAppMessage -> FinishAffinity).
 using System;
@@ -20,21 +20,24 @@ new Thread(() =>
     string line;
     while ((line = Console.ReadLine()) != null)
     {
-        var words = line.Trim().Split(' ', 3);
+        line = line.Trim();
         Element page = Handset.ShownPage;
-        if (words[0] == "popup" && words.Length > 1)
+        if (line.StartsWith("popup "))
         {
             page = Handset.Popups.LastOrDefault();
-            words = line.Trim().Substring(6).Split(' ', 3);
+            line = line.Substring(6);
         }
+        var words = line.Split(' ', 3);
+        var rest = line.Substring(words[0].Length).Trim();
         try
         {
             switch (words[0])
             {
-                case "click": Handset.Run(() => (page.FindByName<IButtonController>(line.Trim().Substring(6)) ?? Find<Button>(page, b => b.Text == line.Trim().Substring(6))).SendClicked()).Wait(); break;
-                case "check": Handset.Run(() => page.FindByName<CheckBox>(words[1]).IsChecked ^= true).Wait(); break;
-                case "type": Handset.Run(() => page.FindByName<InputView>(words[1]).Text = words.Length > 2 ? words[2] : "").Wait(); break;
-                case "answer": Handset.Answer(line.Trim().Substring(7)); break;
+                case "click": Handset.Run(() => (Named<IButtonController>(page, rest) ?? Find<Button>(page, b => b.Text == rest)).SendClicked()).Wait(); break;
+                case "check": Handset.Run(() => Named<CheckBox>(page, rest).IsChecked ^= true).Wait(); break;
+                case "type": Handset.Run(() => Named<InputView>(page, words[1]).Text = words.Length > 2 ? words[2] : "").Wait(); break;
+                case "select": Handset.Run(() => { var list = Find<ListView>(page, l => true); list.SelectedItem = list.ItemsSource.Cast<object>().First(i => i.GetType().GetProperties().Any(p => Equals(p.GetValue(i), rest))); }).Wait(); break;
+                case "answer": Handset.Answer(rest); break;
                 case "back": Handset.PressBack(); break;
                 default: Console.WriteLine("[phone] ? " + line); break;
             }
@@ -44,6 +47,10 @@ new Thread(() =>
 }) { IsBackground = true }.Start();
 
 finished.Wait();
+
+// an element by its x:Name: the page's name scope, else the field the XAML made for it
+static T Named<T>(Element page, string name) where T : class
+    => page.FindByName<T>(name) ?? page.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)?.GetValue(page) as T;
 
 static T Find<T>(Element element, Func<T, bool> match) where T : Element
     => element is T t && match(t) ? t : ((IElementController)element).LogicalChildren.Select(c => Find(c, match)).FirstOrDefault(f => f != null);
