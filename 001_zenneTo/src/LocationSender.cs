@@ -16,7 +16,6 @@ namespace zenneTo
     public partial class LocationSender
     {
         string myUrl;
-        SQLiteAsyncConnection _connection;
         SystemInfo mySystemInfo;
         HttpClient client;
         Location myLocation;
@@ -30,7 +29,6 @@ namespace zenneTo
         public LocationSender(string url, SQLiteAsyncConnection connection, SystemInfo systeminfo)
         {
             myUrl = url;
-            _connection = connection;
             mySystemInfo = systeminfo;
             client = new HttpClient();
             myGpsStatus = true;

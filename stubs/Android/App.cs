@@ -83,9 +83,9 @@ namespace Android.App
         }
     }
 
-    public enum Result { Canceled = 0, Ok = -1 }
+    public enum Result { }
     public enum StartCommandResult { RedeliverIntent = 3 }
-    [Flags] public enum StartCommandFlags { Redelivery = 1 }
+    public enum StartCommandFlags { }
     [Flags] public enum PendingIntentFlags { UpdateCurrent = 0x8000000, NoCreate = 0x20000000 }
     public enum AlarmType { ElapsedRealtimeWakeup = 2 }
     public enum NotificationImportance { Default = 3, Max = 5 }

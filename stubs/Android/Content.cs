@@ -55,16 +55,13 @@ namespace Android.Content
         public Type Component { get; }
         public string Action { get; set; }
         public Net.Uri Data { get; private set; }
-        public ActivityFlags Flags { get; private set; }
-        public List<string> Categories { get; } = new List<string>();
-        public Dictionary<string, object> Extras { get; } = new Dictionary<string, object>();
 
         public Intent SetAction(string action) { Action = action; return this; }
         public Intent SetData(Net.Uri data) { Data = data; return this; }
-        public Intent AddFlags(ActivityFlags flags) { Flags |= flags; return this; }
-        public Intent SetFlags(ActivityFlags flags) { Flags = flags; return this; }
-        public Intent AddCategory(string category) { Categories.Add(category); return this; }
-        public Intent PutExtra(string name, bool value) { Extras[name] = value; return this; }
+        public Intent AddFlags(ActivityFlags flags) => this;
+        public Intent SetFlags(ActivityFlags flags) => this;
+        public Intent AddCategory(string category) => this;
+        public Intent PutExtra(string name, bool value) => this;
     }
 
     [Flags]

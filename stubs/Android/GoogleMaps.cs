@@ -114,8 +114,7 @@ namespace Android.Gms.Maps.Model
         public LatLng Position { get; }
         public string Title { get; }
         public BitmapDescriptor Icon { get; }
-        public bool IsInfoWindowShown { get; private set; }
-        public void ShowInfoWindow() => IsInfoWindowShown = true;
+        public void ShowInfoWindow() { }
         public void Remove() => map.Markers.Remove(this);
     }
 
@@ -123,39 +122,32 @@ namespace Android.Gms.Maps.Model
     {
         internal LatLng Center;
         internal double Radius;
-        internal int FillColor, StrokeColor;
-        internal float StrokeWidth;
         public CircleOptions InvokeCenter(LatLng center) { Center = center; return this; }
         public CircleOptions InvokeRadius(double radius) { Radius = radius; return this; }
-        public CircleOptions InvokeFillColor(int color) { FillColor = color; return this; }
-        public CircleOptions InvokeStrokeColor(int color) { StrokeColor = color; return this; }
-        public CircleOptions InvokeStrokeWidth(float width) { StrokeWidth = width; return this; }
+        public CircleOptions InvokeFillColor(int color) => this;
+        public CircleOptions InvokeStrokeColor(int color) => this;
+        public CircleOptions InvokeStrokeWidth(float width) => this;
     }
 
     public class Circle
     {
         readonly Maps.GoogleMap map;
-        internal Circle(Maps.GoogleMap map, CircleOptions o) { this.map = map; Center = o.Center; Radius = o.Radius; FillColor = o.FillColor; StrokeColor = o.StrokeColor; StrokeWidth = o.StrokeWidth; }
+        internal Circle(Maps.GoogleMap map, CircleOptions o) { this.map = map; Center = o.Center; Radius = o.Radius; }
         public LatLng Center { get; }
         public double Radius { get; }
-        public int FillColor { get; }
-        public int StrokeColor { get; }
-        public float StrokeWidth { get; }
         public void Remove() => map.Circles.Remove(this);
     }
 
     public class PolylineOptions
     {
         internal readonly List<LatLng> Points = new List<LatLng>();
-        internal int Color;
-        public PolylineOptions InvokeColor(int color) { Color = color; return this; }
+        public PolylineOptions InvokeColor(int color) => this;
         public PolylineOptions Add(LatLng point) { Points.Add(point); return this; }
     }
 
     public class Polyline
     {
-        internal Polyline(PolylineOptions o) { Points = new List<LatLng>(o.Points); Color = o.Color; }
+        internal Polyline(PolylineOptions o) { Points = new List<LatLng>(o.Points); }
         public List<LatLng> Points { get; }
-        public int Color { get; }
     }
 }

@@ -60,7 +60,7 @@ namespace Phone
             Plugin.InAppBilling.InAppBillingImplementation.Purchases.Clear();
             Xamarin.Essentials.Accelerometer.Reset();
             Xamarin.Essentials.Geolocation.Location = null; Xamarin.Essentials.Battery.ChargeLevel = 1.0;
-            Xamarin.Essentials.Browser.Opened.Clear(); Xamarin.Essentials.Launcher.Opened.Clear();
+            Xamarin.Essentials.Launcher.Opened.Clear();
             Alarms = new AlarmManager(); Power = new PowerManager(); Notifier = new NotificationManager();
             Application.Context = new Application();
             main = new MainLoop();
@@ -107,7 +107,6 @@ namespace Phone
             }
         }
 
-        public static void Grant(string permission) => revoked.Remove(permission);
         public static void Revoke(string permission) => revoked.Add(permission);
         internal static bool IsGranted(string permission) => !revoked.Contains(permission);
 
@@ -124,13 +123,6 @@ namespace Phone
 
         /// <summary>The user presses the back button.</summary>
         public static void PressBack() => Post(() => CurrentActivity?.OnBackPressed());
-
-        /// <summary>The user swipes the app away from the recent apps: its services get OnTaskRemoved.</summary>
-        public static void RemoveTask()
-        {
-            Print("task removed");
-            Post(() => { foreach (var s in Services.Values.ToList()) s.OnTaskRemoved(null); });
-        }
 
         /// <summary>The user presses an action button of the last notification shown that has one (the foreground service's).</summary>
         public static void PressNotificationAction(int index = 0)

@@ -133,11 +133,10 @@ namespace Android.Media
 
 namespace Android.Graphics
 {
-    /// <summary>A decoded drawable: its resource id and name.</summary>
+    /// <summary>A decoded drawable: its resource name.</summary>
     public class Bitmap
     {
-        internal Bitmap(int resourceId, string name) { ResourceId = resourceId; Name = name; }
-        public int ResourceId { get; }
+        internal Bitmap(string name) { Name = name; }
         public string Name { get; }
     }
 
@@ -152,7 +151,7 @@ namespace Android.Graphics
                 .SelectMany(t => t.GetFields(BindingFlags.Public | BindingFlags.Static)).Where(f => f.FieldType == typeof(int))
                 .GroupBy(f => (int)f.GetValue(null)).ToDictionary(g => g.Key, g => g.First().Name);
             if (!names.TryGetValue(id, out var name)) throw new ArgumentException("Resource not found: 0x" + id.ToString("x"));
-            return new Bitmap(id, name);
+            return new Bitmap(name);
         }
     }
 }

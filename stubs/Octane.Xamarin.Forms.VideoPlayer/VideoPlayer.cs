@@ -1,14 +1,13 @@
-// Stands in for Octane.Xamarin.Forms.VideoPlayer: a view holding its source; it plays nothing.
+// Stands in for Octane.Xamarin.Forms.VideoPlayer: a view that takes a source and plays nothing.
 using Xamarin.Forms;
 
 namespace Octane.Xamarin.Forms.VideoPlayer
 {
-    public enum FillMode { ResizeAspect, ResizeAspectFill, Resize }
+    public enum FillMode { ResizeAspectFill }
 
     public class VideoSource
     {
-        public string Uri { get; set; }
-        public static implicit operator VideoSource(string source) => new VideoSource { Uri = source };
+        public static implicit operator VideoSource(string source) => new VideoSource();
     }
 
     public class VideoPlayer : View

@@ -1,6 +1,5 @@
-// Stands in for Xam.Plugin.LocalNotifications: a notification is printed and kept.
+// Stands in for Xam.Plugin.LocalNotifications: a notification is printed.
 using System;
-using System.Collections.Generic;
 
 namespace Plugin.LocalNotifications
 {
@@ -8,14 +7,12 @@ namespace Plugin.LocalNotifications
     {
         public void Show(string title, string body)
         {
-            CrossLocalNotifications.Shown.Add(title + ": " + body);
             Console.WriteLine("[phone] notification: " + title + ": " + body);
         }
     }
 
     public static class CrossLocalNotifications
     {
-        public static readonly List<string> Shown = new List<string>();   // every notification shown, "title: body"
         public static LocalNotifications Current { get; } = new LocalNotifications();
     }
 }

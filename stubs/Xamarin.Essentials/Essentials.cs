@@ -18,7 +18,6 @@ namespace Xamarin.Essentials
         public bool Equals(DevicePlatform o) => name == o.name;
         public override bool Equals(object o) => o is DevicePlatform p && Equals(p);
         public override int GetHashCode() => name?.GetHashCode() ?? 0;
-        public override string ToString() => name ?? "";
         public static bool operator ==(DevicePlatform a, DevicePlatform b) => a.Equals(b);
         public static bool operator !=(DevicePlatform a, DevicePlatform b) => !a.Equals(b);
     }
@@ -30,13 +29,9 @@ namespace Xamarin.Essentials
         public static string VersionString => Version.ToString();
     }
 
-    public class FeatureNotSupportedException : NotSupportedException
-    {
-        public FeatureNotSupportedException() { }
-        public FeatureNotSupportedException(string message) : base(message) { }
-    }
+    public class FeatureNotSupportedException : NotSupportedException { }
 
-    public enum DistanceUnits { Kilometers, Miles }
+    public enum DistanceUnits { Kilometers }
 
     public class Location
     {
@@ -52,7 +47,7 @@ namespace Xamarin.Essentials
         // great-circle (haversine) distance on a sphere of the Earth's mean radius
         public static double CalculateDistance(Location a, Location b, DistanceUnits units)
         {
-            double R = units == DistanceUnits.Kilometers ? 6371.0 : 3958.8, d = Math.PI / 180;
+            double R = 6371.0, d = Math.PI / 180;
             double dLat = (b.Latitude - a.Latitude) * d, dLon = (b.Longitude - a.Longitude) * d;
             double h = Math.Pow(Math.Sin(dLat / 2), 2) + Math.Cos(a.Latitude * d) * Math.Cos(b.Latitude * d) * Math.Pow(Math.Sin(dLon / 2), 2);
             return 2 * R * Math.Asin(Math.Min(1, Math.Sqrt(h)));
@@ -64,7 +59,6 @@ namespace Xamarin.Essentials
         // the phone's current position; set by the phone stand-in or a test (null = no fix)
         public static Location Location { get; set; }
         public static Task<Location> GetLocationAsync() => Task.FromResult(Location == null ? null : new Location(Location));
-        public static Task<Location> GetLastKnownLocationAsync() => GetLocationAsync();
     }
 
     public static class Geocoding
@@ -87,16 +81,13 @@ namespace Xamarin.Essentials
         public static double ChargeLevel { get; set; } = 1.0;
     }
 
-    public enum BrowserLaunchMode { SystemPreferred, External }
+    public enum BrowserLaunchMode { SystemPreferred }
 
     public static class Browser
     {
-        // every address opened, for tests (a new phone clears it)
-        public static List<string> Opened { get; } = new List<string>();
         public static Task OpenAsync(string uri) => OpenAsync(uri, BrowserLaunchMode.SystemPreferred);
         public static Task OpenAsync(string uri, BrowserLaunchMode mode)
         {
-            Opened.Add(uri);
             Console.WriteLine("[phone] browser opens: " + uri);
             return Task.CompletedTask;
         }
@@ -128,17 +119,15 @@ namespace Xamarin.Essentials
         }
     }
 
-    public enum SensorSpeed { Default, UI, Game, Fastest }
+    public enum SensorSpeed { Game }
 
     public readonly struct AccelerometerData
     {
-        public AccelerometerData(double x, double y, double z) { Acceleration = new Vector3((float)x, (float)y, (float)z); }
         public Vector3 Acceleration { get; }
     }
 
     public class AccelerometerChangedEventArgs : EventArgs
     {
-        public AccelerometerChangedEventArgs(AccelerometerData reading) { Reading = reading; }
         public AccelerometerData Reading { get; }
     }
 
@@ -156,11 +145,7 @@ namespace Xamarin.Essentials
         // a new phone (Handset.Boot): the old phone's listeners go with it
         public static void Reset() { ReadingChanged = null; ShakeDetected = null; IsMonitoring = false; }
 
-        // phone stand-in / test hooks: a reading or a shake, delivered only while monitoring
-        public static void Raise(double x, double y, double z)
-        {
-            if (IsMonitoring) ReadingChanged?.Invoke(null, new AccelerometerChangedEventArgs(new AccelerometerData(x, y, z)));
-        }
+        // test hook: a shake, delivered only while monitoring
         public static void Shake()
         {
             if (IsMonitoring) ShakeDetected?.Invoke(null, EventArgs.Empty);

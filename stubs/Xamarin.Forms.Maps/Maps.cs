@@ -1,4 +1,4 @@
-// Stands in for Xamarin.Forms.Maps: a Map view that keeps its pins and region, Pin, Position, MapSpan,
+// Stands in for Xamarin.Forms.Maps: a Map view that keeps its pins, Pin, Position, MapSpan,
 // Distance, and a Geocoder that writes "latitude, longitude" back for a position.
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -7,8 +7,8 @@ using System.Threading.Tasks;
 
 namespace Xamarin.Forms.Maps
 {
-    public enum MapType { Street, Satellite, Hybrid }
-    public enum PinType { Generic, Place, SavedPin, SearchResult }
+    public enum MapType { Street }
+    public enum PinType { Place }
 
     public readonly struct Position
     {
@@ -19,17 +19,12 @@ namespace Xamarin.Forms.Maps
 
     public readonly struct Distance
     {
-        Distance(double meters) { Meters = meters; }
-        public double Meters { get; }
-        public static Distance FromMeters(double meters) => new Distance(meters);
+        public static Distance FromMeters(double meters) => default;
     }
 
     public class MapSpan
     {
-        MapSpan(Position center, Distance radius) { Center = center; Radius = radius; }
-        public Position Center { get; }
-        public Distance Radius { get; }
-        public static MapSpan FromCenterAndRadius(Position center, Distance radius) => new MapSpan(center, radius);
+        public static MapSpan FromCenterAndRadius(Position center, Distance radius) => new MapSpan();
     }
 
     public class Pin : Element
@@ -47,8 +42,7 @@ namespace Xamarin.Forms.Maps
         public MapType MapType { get => (MapType)GetValue(MapTypeProperty); set => SetValue(MapTypeProperty, value); }
         public bool IsShowingUser { get; set; }
         public IList<Pin> Pins { get; } = new ObservableCollection<Pin>();
-        public MapSpan VisibleRegion { get; private set; }
-        public void MoveToRegion(MapSpan mapSpan) { VisibleRegion = mapSpan; }
+        public void MoveToRegion(MapSpan mapSpan) { }
     }
 
     public class Geocoder

@@ -116,8 +116,7 @@ namespace Xamarin.Forms.Platform.Android
 
     public class ElementChangedEventArgs<TElement> : EventArgs where TElement : Element
     {
-        public ElementChangedEventArgs(TElement oldElement, TElement newElement) { OldElement = oldElement; NewElement = newElement; }
-        public TElement OldElement { get; }
+        public ElementChangedEventArgs(TElement newElement) { NewElement = newElement; }
         public TElement NewElement { get; }
     }
 
@@ -130,16 +129,10 @@ namespace Xamarin.Forms.Platform.Android
     {
         protected ViewRenderer(Context context) { Context = context; }
         protected Context Context { get; }
-        public TView Element { get; private set; }
         public TNativeView Control { get; private set; }
         protected void SetNativeControl(TNativeView control) => Control = control;
 
-        public void SetElement(VisualElement element)
-        {
-            var old = Element;
-            Element = (TView)element;
-            OnElementChanged(new ElementChangedEventArgs<TView>(old, Element));
-        }
+        public void SetElement(VisualElement element) => OnElementChanged(new ElementChangedEventArgs<TView>((TView)element));
 
         protected virtual void OnElementChanged(ElementChangedEventArgs<TView> e) { }
     }
