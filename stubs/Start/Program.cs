@@ -33,10 +33,10 @@ new Thread(() =>
         {
             switch (words[0])
             {
-                case "click": Handset.Run(() => (Named<IButtonController>(page, rest) ?? Find<Button>(page, b => b.Text == rest)).SendClicked()).Wait(); break;
-                case "check": Handset.Run(() => Named<CheckBox>(page, rest).IsChecked ^= true).Wait(); break;
-                case "type": Handset.Run(() => Named<InputView>(page, words[1]).Text = words.Length > 2 ? words[2] : "").Wait(); break;
-                case "select": Handset.Run(() => { var list = Find<ListView>(page, l => true); list.SelectedItem = list.ItemsSource.Cast<object>().First(i => i.GetType().GetProperties().Any(p => Equals(p.GetValue(i), rest))); }).Wait(); break;
+                case "click": Handset.Run(() => (Handset.Named<IButtonController>(page, rest) ?? Handset.Find<Button>(page, b => b.Text == rest)).SendClicked()).Wait(); break;
+                case "check": Handset.Run(() => Handset.Named<CheckBox>(page, rest).IsChecked ^= true).Wait(); break;
+                case "type": Handset.Run(() => Handset.Named<InputView>(page, words[1]).Text = words.Length > 2 ? words[2] : "").Wait(); break;
+                case "select": Handset.Run(() => { var list = Handset.Find<ListView>(page, l => true); list.SelectedItem = list.ItemsSource.Cast<object>().First(i => i.GetType().GetProperties().Any(p => Equals(p.GetValue(i), rest))); }).Wait(); break;
                 case "answer": Handset.Answer(rest); break;
                 case "back": Handset.PressBack(); break;
                 default: Console.WriteLine("[phone] ? " + line); break;
@@ -47,10 +47,3 @@ new Thread(() =>
 }) { IsBackground = true }.Start();
 
 finished.Wait();
-
-// an element by its x:Name: the page's name scope, else the field the XAML made for it
-static T Named<T>(Element page, string name) where T : class
-    => page.FindByName<T>(name) ?? page.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)?.GetValue(page) as T;
-
-static T Find<T>(Element element, Func<T, bool> match) where T : Element
-    => element is T t && match(t) ? t : ((IElementController)element).LogicalChildren.Select(c => Find(c, match)).FirstOrDefault(f => f != null);

@@ -130,17 +130,13 @@ namespace zenneTo.Tests
 
         /// <summary>A named element of a page (its x:Name).</summary>
         public static T Get<T>(object page, string name) where T : class
-            => ((Element)page).FindByName<T>(name)
-               ?? (T)page.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public)?.GetValue(page)
-               ?? throw new ArgumentException($"{page.GetType().Name} has no {name}");
+            => Handset.Named<T>((Element)page, name) ?? throw new ArgumentException($"{page.GetType().Name} has no {name}");
 
         public static Task Click(object page, string name) => Run(() => Get<IButtonController>(page, name).SendClicked());
 
         public static Task Type(object page, string name, string text) => Run(() => Get<InputView>(page, name).Text = text);
 
-        /// <summary>The first element of type T, the given one or below it, that match accepts.</summary>
-        public static T Find<T>(Element element, Func<T, bool> match) where T : Element
-            => element is T t && match(t) ? t : ((IElementController)element).LogicalChildren.Select(c => Find(c, match)).FirstOrDefault(x => x != null);
+        public static T Find<T>(Element element, Func<T, bool> match) where T : Element => Handset.Find(element, match);
 
         /// <summary>The user presses the button that shows this text.</summary>
         public static Task Tap(Element page, string text) => Run(() => ((IButtonController)Find<Button>(page, b => b.Text == text)).SendClicked());

@@ -234,6 +234,14 @@ namespace Phone
             Render(page);
         }
 
+        /// <summary>An element of a page by its x:Name: the page's name scope, else the field its XAML made for it.</summary>
+        public static T Named<T>(Element page, string name) where T : class
+            => page.FindByName<T>(name) ?? page.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public)?.GetValue(page) as T;
+
+        /// <summary>The first element of type T, the given one or below it, that match accepts.</summary>
+        public static T Find<T>(Element element, Func<T, bool> match) where T : Element
+            => element is T t && match(t) ? t : ((IElementController)element).LogicalChildren.Select(c => Find(c, match)).FirstOrDefault(x => x != null);
+
         /// <summary>Creates the exported renderers for the elements of a shown page.</summary>
         public static void Render(Element element)
         {
