@@ -31,6 +31,7 @@ namespace Android.App
             if (closed) return;
             closed = true;
             Handset.Activities.Remove(this);
+            if (Handset.CurrentActivity == this) Handset.CurrentActivity = null;
             OnStop();
             OnDestroy();
         }

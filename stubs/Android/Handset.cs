@@ -122,7 +122,7 @@ namespace Phone
         }
 
         /// <summary>The user presses the back button.</summary>
-        public static void PressBack() => Post(() => CurrentActivity?.OnBackPressed());
+        public static Task PressBack() => Run(() => (CurrentActivity ?? throw new InvalidOperationException("no activity is shown")).OnBackPressed());
 
         /// <summary>The user presses an action button of the last notification shown that has one (the foreground service's).</summary>
         public static void PressNotificationAction(int index = 0)

@@ -158,8 +158,8 @@ namespace zenneTo.Tests
             return await WaitPage<T>();
         }
 
-        /// <summary>The shown page goes back (its navigation pops).</summary>
-        public static Task Back() => Run(() => Handset.ShownPage.Navigation.PopAsync());
+        /// <summary>The user presses the phone's back button.</summary>
+        public static Task Back() => Handset.PressBack();
 
         /// <summary>What a page's ListView lists.</summary>
         public static IEnumerable<T> ListItems<T>(object page, string listName = "listView") => (IEnumerable<T>)Get<ListView>(page, listName).ItemsSource;

@@ -112,6 +112,20 @@ namespace Xamarin.Forms.Platform.Android
             _application.SendStart();
             Handset.Post(Handset.ShowMainPage);
         }
+
+        /// <summary>Forms takes the back press first (the shown page, then its navigation pops); unhandled, the activity ends.</summary>
+        public override void OnBackPressed()
+        {
+            if (_application?.MainPage?.SendBackButtonPressed() == true)
+                return;
+            base.OnBackPressed();
+        }
+
+        protected override void OnDestroy()
+        {
+            base.OnDestroy();
+            Handset.HidePage();
+        }
     }
 
     public class ElementChangedEventArgs<TElement> : EventArgs where TElement : Element
@@ -181,7 +195,7 @@ namespace Phone
         public static void Answer(string button)
         {
             Dialog dialog;
-            lock (_dialogs) { dialog = _dialogs.First(); _dialogs.RemoveAt(0); }
+            lock (_dialogs) { dialog = _dialogs.FirstOrDefault() ?? throw new InvalidOperationException("no dialog is waiting"); _dialogs.RemoveAt(0); }
             Log("[phone] answered: " + button);
             Post(() => dialog.Answer(button));
         }
@@ -215,8 +229,8 @@ namespace Phone
             if (App.MainPage is NavigationPage nav)
             {
                 nav.Pushed += (s, e) => PageChanged();
-                nav.Popped += (s, e) => PageChanged();
-                nav.PoppedToRoot += (s, e) => PageChanged();
+                nav.Popped += (s, e) => { Left(e.Page); PageChanged(); };
+                nav.PoppedToRoot += (s, e) => { foreach (var p in ((PoppedToRootEventArgs)e).PoppedPages) Left(p); PageChanged(); };
             }
             PageChanged();
         }
@@ -232,6 +246,20 @@ namespace Phone
             page.IsPlatformEnabled = true; // else Page.DisplayAlert holds its dialog back
             page.SendAppearing();
             Render(page);
+        }
+
+        /// <summary>A page off the stack is no longer platform-enabled (its dialogs wait), and is rendered anew if pushed again.</summary>
+        static void Left(Page page)
+        {
+            page.IsPlatformEnabled = false;
+            _rendered.RemoveWhere(e => { for (var p = e; p != null; p = p.Parent) if (p == page) return true; return false; });
+        }
+
+        /// <summary>The activity is gone: no page is shown.</summary>
+        internal static void HidePage()
+        {
+            _shownPage?.SendDisappearing();
+            _shownPage = null;
         }
 
         /// <summary>An element of a page by its x:Name: the page's name scope, else the field its XAML made for it.</summary>
