@@ -57,6 +57,14 @@ namespace zenneTo
 				OkButton.IsEnabled = false;
             }
         }
+
+		// Off the stack it stops answering, else a later page's setup is answered twice
+		protected override void OnDisappearing()
+		{
+			if (Parent != null) return;
+			MessagingCenter.Unsubscribe<InternalStatusMessage>(this, "InternalStatusMessage");
+			MessagingCenter.Unsubscribe<NameMessage>(this, "NameMessage");
+		}
 		void HandleReceivedMessages()
 		{
 			MessagingCenter.Subscribe<InternalStatusMessage>(this, "InternalStatusMessage", (message) => {

@@ -60,6 +60,14 @@ namespace zenneTo
         {
         }
 
+        // Off the stack it stops answering, else a later NewSystem's group is created twice
+        protected override void OnDisappearing()
+        {
+            if (Parent != null) return;
+            MessagingCenter.Unsubscribe<Messages.InternalStatusMessage>(this, "InternalStatusMessage");
+            MessagingCenter.Unsubscribe<Messages.NameMessage>(this, "NameMessage");
+        }
+
         private void HandleReceivedMessages()
         {
            

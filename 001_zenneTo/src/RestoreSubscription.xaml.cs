@@ -83,6 +83,14 @@ namespace zenneTo
             }
 		}
 
+		// Off the stack it stops answering, else a later page's setup is answered twice
+		protected override void OnDisappearing()
+		{
+			if (Parent != null) return;
+			MessagingCenter.Unsubscribe<InternalStatusMessage>(this, "InternalStatusMessage");
+			MessagingCenter.Unsubscribe<NameMessage>(this, "NameMessage");
+		}
+
 		private void HandleReceivedMessages()
 		{
             MessagingCenter.Subscribe<InternalStatusMessage>(this, "InternalStatusMessage",

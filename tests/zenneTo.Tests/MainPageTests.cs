@@ -46,11 +46,28 @@ namespace zenneTo.Tests
             return main;
         }
 
+        // the user opens a setup page, leaves it with the phone's back button and opens it again
+        static async Task<(T Left, T Page)> Reopen<T>(string button) where T : Page
+        {
+            var left = await TestApp.Open<T>(await TestApp.WaitPage<Presentation>(), button);
+            await TestApp.Back();
+            return (left, await TestApp.Open<T>(await TestApp.WaitPage<Presentation>(), button));
+        }
+
+        // the page that was left answered nothing (its name field stayed empty): one group setup stored, nothing broken
+        static async Task LeftAlone(Page left, string nameField)
+        {
+            Assert.Equal("", await TestApp.Run(() => TestApp.Get<Button>(left, nameField).Text));
+            var db = new SQLite.SQLiteAsyncConnection(System.IO.Path.Combine(Handset.DataDir, "Documents", "s234.db5"), true);
+            Assert.Single(await db.Table<SystemInfo>().ToListAsync());
+            Assert.Empty(Handset.Errors);
+        }
+
         [Fact]
         public async Task CreateGroup()
         {
             await TestApp.StartAsync();
-            var page = await TestApp.Open<NewSystem>(await TestApp.WaitPage<Presentation>(), "butt1");
+            var (left, page) = await Reopen<NewSystem>("butt1");
             await TestApp.Enter(page, "username1", "9Lives");
             await Label(page, "label3", "First letter of name must be English alphabet (A...Z)");
             await TestApp.Enter(page, "username1", "Anna");
@@ -68,6 +85,7 @@ namespace zenneTo.Tests
             Assert.True(await Lists(main, "Anna"));
             await Label(main, "label1", "Group code: " + code + "   User: Anna");
             Assert.Equal("Anna", (await TestApp.GetJson<ResultDto>("GetGroupAdmin/" + code)).Result);
+            await LeftAlone(left, "username1");
         }
 
         [Fact]
@@ -75,7 +93,7 @@ namespace zenneTo.Tests
         {
             var code = await Group();
             await TestApp.StartAsync();
-            var page = await TestApp.Open<ExistingUser>(await TestApp.WaitPage<Presentation>(), "join1");
+            var (left, page) = await Reopen<ExistingUser>("join1");
             await TestApp.Enter(page, "groupcode", "nosuchcode");
             await TestApp.Enter(page, "username", "Bob");
             await TestApp.Run(() => TestApp.Get<CheckBox>(page, "license").IsChecked = true);
@@ -93,6 +111,7 @@ namespace zenneTo.Tests
             var ben = await CloudUser(code, "Ben");
             Assert.Equal("blue_MarkerB.png", ben.MySymbol); // B is taken in red
             Assert.False(ben.AdminUser);
+            await LeftAlone(left, "username");
         }
 
         [Fact]
@@ -100,7 +119,7 @@ namespace zenneTo.Tests
         {
             var code = await Group();
             await TestApp.StartAsync();
-            var page = await TestApp.Open<RestoreSubscription>(await TestApp.WaitPage<Presentation>(), "restore1");
+            var (left, page) = await Reopen<RestoreSubscription>("restore1");
             await TestApp.Enter(page, "groupcode", code);
             await TestApp.Enter(page, "username", "Bob");
             Assert.True(await TestApp.WaitFor(() => TestApp.Get<object>(page, "receivedPassword") != null)); // the admin's name checked
@@ -114,6 +133,7 @@ namespace zenneTo.Tests
             var main = await TestApp.WaitPage<TrackerMainPage>();
             Assert.True(await Lists(main, "Bob"));
             await Label(main, "label1", "Group code: " + code + "   User: Bob");
+            await LeftAlone(left, "username");
         }
 
         [Fact]
