@@ -558,7 +558,10 @@ namespace zenneTo
                     await Navigation.PushAsync(subform);
                     subscriptionCalled = true;
                 }
-                await Navigation.PopAsync();
+                else
+                {
+                    await Navigation.PopAsync();
+                }
                 return;
             }
 

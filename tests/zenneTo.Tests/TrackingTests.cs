@@ -114,14 +114,22 @@ namespace zenneTo.Tests
             await TestApp.WaitPage<TrackerMainPage>();
             Assert.DoesNotContain(await TestApp.GetJson<List<AlertDto>>($"GetAlerts/{code}/{Pw}/Anna/Bob"), a => a.AlertMainType == "Battery alert");
 
-            // FREE: refused
+            // FREE: refused; with Yes the Subscription page comes, and back from it the list closes too
             await Start(subscription: 0);
-            page = await OpenForBob<AlertList2>("AlertsButton");
-            Assert.True(await TestApp.WaitFor(() => TestApp.Get<ListView>(page, "placeAlertView").ItemsSource != null));
-            await TestApp.Run(() => TestApp.Get<Switch>(page, "alert1").IsToggled = true);
-            await TestApp.Tap(page, "Back");
-            await TestApp.Answer("No", "FREE version");
-            await TestApp.WaitPage<TrackerMainPage>();
+            foreach (var answer in new[] { "No", "Yes" })
+            {
+                page = await OpenForBob<AlertList2>("AlertsButton");
+                Assert.True(await TestApp.WaitFor(() => TestApp.Get<ListView>(page, "placeAlertView").ItemsSource != null));
+                await TestApp.Run(() => TestApp.Get<Switch>(page, "alert1").IsToggled = true);
+                await TestApp.Tap(page, "Back");
+                await TestApp.Answer(answer, "FREE version");
+                if (answer == "Yes")
+                {
+                    await TestApp.WaitPage<Subscription>();
+                    await TestApp.Back();
+                }
+                await TestApp.WaitPage<TrackerMainPage>();
+            }
             Assert.Empty(await TestApp.GetJson<List<AlertDto>>($"GetAlerts/{code}/{Pw}/Anna/Bob"));
         }
 
