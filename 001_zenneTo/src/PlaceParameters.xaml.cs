@@ -233,9 +233,13 @@ namespace zenneTo
 
             try
             {
-                await httpClient.DeleteAsync(addString2);
+                var result = await httpClient.DeleteAsync(addString2);
 
                 _placeList.Remove(_placeList[selectedIndex]);
+
+                // the main page's geofences follow, as after a save
+                if (result.IsSuccessStatusCode)
+                    MessagingCenter.Send(new PlaceAlertUpdateMessage { Name = "Place" }, "PlaceAlertMessage");
 
 
             }

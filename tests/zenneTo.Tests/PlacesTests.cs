@@ -29,6 +29,8 @@ namespace zenneTo.Tests
 
         UserInfo[] Users() => TestApp.Get<UserInfo[]>(main, "myUsers");
 
+        string BobStatus() => Users().Single(u => u.UserName == "Bob").MoveStatus ?? "";
+
         // the phone's alarm fires until the main page shows what cond asks
         static async Task Tick(Func<bool> cond)
         {
@@ -113,6 +115,8 @@ namespace zenneTo.Tests
             await TestApp.Enter(places, "AroundMeButton", "300");
             var place = await Listed(places, "Around Me");
             Assert.Equal("My current location as center of place", place.PlaceAddress);
+            await TestApp.PostJson("SetLocation", new LocationDto { GroupCode = info.GroupCode, GroupPassword = info.GroupPassword, UserName = "Bob", Latitude = 61.001, Longitude = 25, GpsOk = true, Time = DateTime.UtcNow });
+            await Tick(() => BobStatus().Contains("at Around Me"));
 
             await TestApp.Run(() => TestApp.Get<ListView>(places, "listView").SelectedItem = place);
             await TestApp.Answer("SHOW Around Me ON MAP");
@@ -126,6 +130,7 @@ namespace zenneTo.Tests
             await TestApp.Answer("Yes", "Deleting Around Me");
             Assert.True(await TestApp.WaitFor(() => !TestApp.ListItems<Place>(places).Contains(place)));
             Assert.Empty(await Stored());
+            await Tick(() => !BobStatus().Contains("at Around Me")); // the geofence went with it
             Assert.Empty(Handset.Errors);
         }
 
