@@ -89,11 +89,12 @@ namespace zenneTo
                 user.InUse = report.InUse;
                 user.gpsProblem = !report.GpsOk;
                 user.LastSeen = report.Time.ToLocalTime();
-                if (hasPosition && (!known || report.Time > myReportTimes[user.UserName]))
+                // logged once: newer than the last logged (at the first read after a start: than the stored LastLocationRead)
+                if (hasPosition && user.LastSeen > (known ? myReportTimes[user.UserName] : mySystemInfo.LastLocationRead))
                 {
                     newLogs.Add(new LocationLog { UserName = user.UserName, LocalTime = user.LastSeen, Latitude = user.Latitude, Longitude = user.Longitude });
                 }
-                myReportTimes[user.UserName] = report.Time;
+                myReportTimes[user.UserName] = user.LastSeen;
                 // a press is raised once: when its time is newer than the one seen last (not at the first read)
                 if (report.PressAlert && known && report.PressTime > myPressTimes[user.UserName])
                 {
@@ -117,6 +118,11 @@ namespace zenneTo
             try
             {
                 await _connection.InsertAllAsync(newLogs);
+                if (newLogs.Count > 0)
+                {
+                    mySystemInfo.LastLocationRead = newLogs.Select(l => l.LocalTime).Append(mySystemInfo.LastLocationRead).Max();
+                    await _connection.UpdateAsync(mySystemInfo);
+                }
                 foreach (UserInfo user in moved)
                 {
                     user.Address = (await new Geocoder().GetAddressesForPositionAsync(new Position(user.Latitude, user.Longitude))).FirstOrDefault();

@@ -34,6 +34,13 @@ namespace zenneTo.Tests
                 await TestApp.PostJson("AddAlert", a);
             }
             await TestApp.StartAsync(TestApp.JoinedSystemInfo(code, Pw, "Anna"), new Location(61, 25), 0.5);
+            await Started();
+        }
+
+        // the app on Anna's phone is tracking
+        async Task Started()
+        {
+            bobAtUpdate = default;
             main = await TestApp.WaitPage<TrackerMainPage>();
             Assert.True(await TestApp.WaitFor(() => TestApp.Alarm() != null && (receiver = TestApp.Get<object>(main, "myLocationReceiver")) != null));
             receiver.GetType().GetEvent("UsersUpdated").AddEventHandler(receiver, new Action(() => bobAtUpdate = Bob().LastSeen));
@@ -187,6 +194,14 @@ namespace zenneTo.Tests
             var route = await TestApp.Run(() => TestApp.Get<CustomMap>(map, "customMap"));
             Assert.Equal(2, route.MapShowType);
             Assert.Equal(new[] { 60.1, 60.2 }, route.Latitudes);
+
+            // restarted, the phone reads Bob's latest report again and does not log it twice
+            var db = System.IO.Path.Combine(Handset.DataDir, "Documents", "s234.db5");
+            await TestApp.StartAsync(position: new Location(61, 25), dataDir: Handset.DataDir);
+            await Started();
+            await TestApp.FireAlarm();
+            Assert.True(await TestApp.WaitFor(() => Bob().LastSeen == bobAtUpdate && bobAtUpdate != default));
+            Assert.Equal(2, await new SQLite.SQLiteAsyncConnection(db, true).Table<LocationLog>().CountAsync(l => l.UserName == "Bob"));
         }
 
         [Fact]
