@@ -1,10 +1,8 @@
 using System;
-using System.Globalization;
 using System.IO;
 using System.Net.Http;
 using Plugin.Media;
 using Plugin.Media.Abstractions;
-using Xamarin.Essentials;
 using Xamarin.Forms;
 using zenneTo.Messages;
 
@@ -66,9 +64,7 @@ namespace zenneTo
                     {
                         await source.CopyToAsync(target);
                     }
-                    Location place = GetMyLocation();
-                    string url = myUrl + "SetVideo/" + Uri.EscapeDataString(mySystemInfo.GroupCode) + "/" + Uri.EscapeDataString(mySystemInfo.GroupPassword) + "/" + Uri.EscapeDataString(mySystemInfo.UserName)
-                        + "?latitude=" + place.Latitude.ToString(CultureInfo.InvariantCulture) + "&longitude=" + place.Longitude.ToString(CultureInfo.InvariantCulture);
+                    string url = myUrl + "SetVideo/" + Uri.EscapeDataString(mySystemInfo.GroupCode) + "/" + Uri.EscapeDataString(mySystemInfo.GroupPassword) + "/" + Uri.EscapeDataString(mySystemInfo.UserName);
                     HttpResponseMessage response = await client.PostAsync(url, new ByteArrayContent(File.ReadAllBytes(path)));
                     alertType = response.IsSuccessStatusCode ? "Video" : "";
                 }

@@ -10,10 +10,9 @@
 //        of the report that pressed: a reader raises a press alert when PressTime is newer than the one it saw last.
 //   GET  GetLocations/{code}/{password}/{user}  -> List<LocationDto> (+ PressTime) of every member's latest
 //        report, the caller's own included ({user} is the caller; it filters nothing).
-//   POST SetVideo/{code}/{password}/{user}?latitude=..&longitude=..  raw bytes (application/octet-stream):
+//   POST SetVideo/{code}/{password}/{user}  raw bytes (application/octet-stream):
 //        stores that user's latest video with the upload time.
-//   GET  GetVideo/{code}/{password}/{user}  -> 404 when none, else the bytes with headers X-Latitude, X-Longitude,
-//        X-Time (ISO 8601 UTC, "o"), numbers in invariant culture.
+//   GET  GetVideo/{code}/{password}/{user}  -> 404 when none, else the bytes with header X-Time (ISO 8601 UTC, "o").
 using System.Globalization;
 using Microsoft.AspNetCore.Http.Features;
 using Microsoft.AspNetCore.Routing.Patterns;
@@ -164,13 +163,13 @@ api.MapPost("SetLocation", (LocationDto l) => With(l.GroupCode, l.GroupPassword,
 api.MapGet("GetLocations/{code}/{password}/{user}", (string code, string password, string user) =>
     With(code, password, g => g.Locations.Values.ToList()));
 
-api.MapPost("SetVideo/{code}/{password}/{user}", async (string code, string password, string user, double latitude, double longitude, HttpRequest req) =>
+api.MapPost("SetVideo/{code}/{password}/{user}", async (string code, string password, string user, HttpRequest req) =>
 {
     var ms = new MemoryStream();
     await req.Body.CopyToAsync(ms);
     return With(code, password, g =>
     {
-        g.Videos[user] = new Video { Data = ms.ToArray(), Latitude = latitude, Longitude = longitude, Time = DateTime.UtcNow };
+        g.Videos[user] = new Video { Data = ms.ToArray(), Time = DateTime.UtcNow };
         return Results.Ok();
     });
 });
@@ -179,8 +178,6 @@ api.MapGet("GetVideo/{code}/{password}/{user}", (string code, string password, s
     With(code, password, g =>
     {
         if (!g.Videos.TryGetValue(user, out var v)) return Results.NotFound();
-        res.Headers["X-Latitude"] = v.Latitude.ToString("R", CultureInfo.InvariantCulture);
-        res.Headers["X-Longitude"] = v.Longitude.ToString("R", CultureInfo.InvariantCulture);
         res.Headers["X-Time"] = v.Time.ToString("o", CultureInfo.InvariantCulture);
         return Results.Bytes(v.Data, "application/octet-stream");
     }));
@@ -197,7 +194,7 @@ class Group
     public Dictionary<string, Video> Videos = new();
 }
 
-class Video { public byte[] Data; public double Latitude, Longitude; public DateTime Time; }
+class Video { public byte[] Data; public DateTime Time; }
 
 class ResultDto { public string Result { get; set; } public string Result2 { get; set; } }
 
