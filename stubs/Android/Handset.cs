@@ -115,6 +115,18 @@ namespace Phone
         public static void Shutdown() => SystemBroadcast(Intent.ActionShutdown);
         public static void BootCompleted() => SystemBroadcast(Intent.ActionBootCompleted);
 
+        /// <summary>The user shakes the phone hard: the sensor detects a shake six times in a row.</summary>
+        public static Task Shake() => Run(() => { for (var i = 0; i < 6; i++) Xamarin.Essentials.Accelerometer.Shake(); });
+
+        /// <summary>The user removes the app from the recent tasks: its activities end, each running service gets OnTaskRemoved.</summary>
+        public static void SwipeAway() => Post(() =>
+        {
+            Print("app removed from recent tasks");
+            var root = Activities.Count > 0 ? new Intent(Application.Context, Activities[0].GetType()) : null;
+            foreach (var a in Activities.ToList()) a.Close();
+            foreach (var s in Services.Values.ToList()) s.OnTaskRemoved(root);
+        });
+
         static void SystemBroadcast(string action)
         {
             Print("system: " + action);
@@ -178,6 +190,7 @@ namespace Phone
                 Print("service started: " + intent.Component.Name);
                 service.OnCreate();
             }
+            else Print("service already running: " + intent.Component.Name);
             service.OnStartCommand(intent, 0, ++startId);
         });
 

@@ -123,11 +123,13 @@ namespace Xamarin.Essentials
 
     public readonly struct AccelerometerData
     {
+        public AccelerometerData(double x, double y, double z) { Acceleration = new Vector3((float)x, (float)y, (float)z); }
         public Vector3 Acceleration { get; }
     }
 
     public class AccelerometerChangedEventArgs : EventArgs
     {
+        public AccelerometerChangedEventArgs(AccelerometerData reading) { Reading = reading; }
         public AccelerometerData Reading { get; }
     }
 
@@ -149,6 +151,12 @@ namespace Xamarin.Essentials
         public static void Shake()
         {
             if (IsMonitoring) ShakeDetected?.Invoke(null, EventArgs.Empty);
+        }
+
+        // test hook: one reading (in g), delivered only while monitoring
+        public static void Read(double x, double y, double z)
+        {
+            if (IsMonitoring) ReadingChanged?.Invoke(null, new AccelerometerChangedEventArgs(new AccelerometerData(x, y, z)));
         }
     }
 }

@@ -231,15 +231,21 @@ namespace zenneTo.Tests
                 // ScreenListener: a shake with the screen off is no alert; with it on it is (ForegroundService), as is the notification button (AlertPressed)
                 Assert.NotNull(await AnnaReport(l => true));
                 Handset.ScreenOff();
-                await TestApp.Run(() => { for (var i = 0; i < 6; i++) Accelerometer.Shake(); });
+                await Handset.Shake();
                 await Task.Delay(500);
                 Assert.False((await AnnaReport(l => true)).PressAlert);
                 Handset.ScreenOn();
-                await TestApp.Run(() => { for (var i = 0; i < 6; i++) Accelerometer.Shake(); });
+                await Handset.Shake();
                 Assert.NotNull(await AnnaReport(l => l.PressAlert));
                 var pressed = (await AnnaReport(l => true)).PressTime;
                 Handset.PressNotificationAction();
                 Assert.NotNull(await AnnaReport(l => l.PressTime > pressed));
+
+                // the accelerometer (ForegroundService): a reading that differs, over 20 s after the last use, is phone use in the next report
+                await Task.Delay(20000);
+                await TestApp.Run(() => { Accelerometer.Read(0, 0, 1); Accelerometer.Read(0.2, 0, 1); });
+                await TestApp.FireAlarm();
+                Assert.NotNull(await AnnaReport(l => l.InUse));
 
                 // ShutdownReceiver ends the service and its alarm; RestartReceiver starts it again
                 Handset.Shutdown();
