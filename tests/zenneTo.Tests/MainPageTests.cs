@@ -58,8 +58,7 @@ namespace zenneTo.Tests
         static async Task LeftAlone(Page left, string nameField)
         {
             Assert.Equal("", await TestApp.Run(() => TestApp.Get<Button>(left, nameField).Text));
-            var db = new SQLite.SQLiteAsyncConnection(System.IO.Path.Combine(Handset.DataDir, "Documents", "s234.db5"), true);
-            Assert.Single(await db.Table<SystemInfo>().ToListAsync());
+            Assert.Single(await DependencyService.Get<DependencyServices.ISQLiteDb>().GetConnection().Table<SystemInfo>().ToListAsync());
             Assert.Empty(Handset.Errors);
         }
 

@@ -196,12 +196,11 @@ namespace zenneTo.Tests
             Assert.Equal(new[] { 60.1, 60.2 }, route.Latitudes);
 
             // restarted, the phone reads Bob's latest report again and does not log it twice
-            var db = System.IO.Path.Combine(Handset.DataDir, "Documents", "s234.db5");
             await TestApp.StartAsync(position: new Location(61, 25), dataDir: Handset.DataDir);
             await Started();
             await TestApp.FireAlarm();
             Assert.True(await TestApp.WaitFor(() => Bob().LastSeen == bobAtUpdate && bobAtUpdate != default));
-            Assert.Equal(2, await new SQLite.SQLiteAsyncConnection(db, true).Table<LocationLog>().CountAsync(l => l.UserName == "Bob"));
+            Assert.Equal(2, await DependencyService.Get<DependencyServices.ISQLiteDb>().GetConnection().Table<LocationLog>().CountAsync(l => l.UserName == "Bob"));
         }
 
         [Fact]
