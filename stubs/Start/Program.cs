@@ -35,10 +35,9 @@ new Thread(() =>
         }
         var words = line.Split(' ', 3);
         var rest = line.Substring(words[0].Length).Trim();
+        double N(int i) => double.Parse(rest.Split(' ', StringSplitOptions.RemoveEmptyEntries)[i], CultureInfo.InvariantCulture);
         try
         {
-            double[] n = words[0] is "position" or "battery" or "move" or "longpress"
-                ? rest.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(w => double.Parse(w, CultureInfo.InvariantCulture)).ToArray() : null;
             switch (words[0])
             {
                 case "click": Handset.Run(() => (Handset.Named<IButtonController>(Shown(page), rest) ?? Get<Button>(page, b => b.Text == rest, rest)).SendClicked()).Wait(); break;
@@ -48,14 +47,14 @@ new Thread(() =>
                 case "toggle": Handset.Run(() => (Handset.Named<Switch>(Shown(page), rest) ?? Get<Switch>(Row(page, rest).Cell, s => true, rest)).IsToggled ^= true).Wait(); break;
                 case "set": Handset.Run(() => Set(Named<Element>(page, words[1]), words[2])).Wait(); break;
                 case "select": Handset.Run(() => { var (list, item, _) = Row(page, rest); list.SelectedItem = item; }).Wait(); break;
-                case "longpress": Handset.Run(() => { Get<Xamarin.Forms.Maps.Map>(page, m => true, "map"); Handset.Maps.Last().LongPress(new LatLng(n[0], n[1])); }).Wait(); break;
+                case "longpress": Handset.Run(() => { Get<Xamarin.Forms.Maps.Map>(page, m => true, "map"); Handset.Maps.Last().LongPress(new LatLng(N(0), N(1))); }).Wait(); break;
                 case "answer": Handset.Answer(rest); break;
                 case "back": Handset.PressBack().Wait(); break;
                 case "show": Handset.Run(() => Show(page)).Wait(); break;
-                case "position": Geolocation.Location = new Location(n[0], n[1]); Console.WriteLine("[phone] position " + rest); break;
-                case "battery": Battery.ChargeLevel = n[0]; Console.WriteLine("[phone] battery " + rest); break;
+                case "position": Geolocation.Location = new Location(N(0), N(1)); Console.WriteLine("[phone] position " + rest); break;
+                case "battery": Battery.ChargeLevel = N(0); Console.WriteLine("[phone] battery " + rest); break;
                 case "shake": Handset.Shake().Wait(); break;
-                case "move": Handset.Run(() => Accelerometer.Read(n[0], n[1], n[2])).Wait(); break;
+                case "move": Handset.Run(() => Accelerometer.Read(N(0), N(1), N(2))).Wait(); break;
                 case "press": Handset.PressNotificationAction(); break;
                 case "screen" when rest == "on": Handset.ScreenOn(); break;
                 case "screen" when rest == "off": Handset.ScreenOff(); break;
