@@ -72,6 +72,15 @@ namespace zenneTo
                 });
             });
 
+            // A save from Settings or Subscription has landed: this user is read again, so the next Settings shows it
+            MessagingCenter.Subscribe<SettingsInternalMessage>(this, "SettingsInternalMessage", (message) =>
+            {
+                if (message.Status == "Ok" && started)
+                {
+                    Device.BeginInvokeOnMainThread(() => GetUsers());
+                }
+            });
+
             MessagingCenter.Subscribe<OkMessage>(this, "OKResultMessage", (message) =>
             {
                 if (message.Type == "Exit" && message.Status == 1)

@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net.Http;
+using System.Reflection;
+using System.Threading;
 using System.Threading.Tasks;
 using Phone;
 using Xamarin.Essentials;
@@ -60,6 +63,18 @@ namespace zenneTo.Tests
             Assert.Equal("", await TestApp.Run(() => TestApp.Get<Button>(left, nameField).Text));
             Assert.Single(await DependencyService.Get<DependencyServices.ISQLiteDb>().GetConnection().Table<SystemInfo>().ToListAsync());
             Assert.Empty(Handset.Errors);
+        }
+
+        // a network on which a save lands after the main page has read the group again
+        class LateHandler : DelegatingHandler
+        {
+            public LateHandler() : base(new HttpClientHandler()) { }
+
+            protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken token)
+            {
+                await Task.Delay(1000, token);
+                return await base.SendAsync(request, token);
+            }
         }
 
         [Fact]
@@ -141,6 +156,7 @@ namespace zenneTo.Tests
             var code = await Group(member: "Anna");
             var main = await Phone(code, "Anna");
             var settings = await TestApp.Open<Settings>(main, "SettingsButton");
+            typeof(Settings).GetField("client", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(settings, new HttpClient(new LateHandler()));
             await TestApp.Run(() =>
             {
                 TestApp.Get<CheckBox>(settings, "onlyalerts").IsChecked = true;
@@ -151,7 +167,9 @@ namespace zenneTo.Tests
             Assert.Equal("010", anna.Reserved1);
             Assert.True(anna.PasswordProtect);
 
-            main = await Phone(code, "Anna", Handset.DataDir); // the next start
+            // opened again at once: the main page's user follows the save, so the password is asked
+            await TestApp.WaitPage<TrackerMainPage>();
+            Assert.True(await TestApp.WaitFor(() => TestApp.Get<UserDto>(main, "myInfo").PasswordProtect));
             var password = await TestApp.Open<PasswordProtection>(main, "SettingsButton");
             Task Type(string text) => TestApp.Run(() => { var e = TestApp.Get<Entry>(password, "Password"); e.Text = text; ((IEntryController)e).SendCompleted(); });
             await Type("ABCDEFGHIJ");
