@@ -38,6 +38,12 @@ namespace zenneTo
         {
             foreach (VideoFetchStartMessage fetch in myVideoFetches.ToList())
             {
+                // Off the list while it is asked for, so that a run from another timer's tick leaves it alone
+                if (!myVideoFetches.Remove(fetch))
+                {
+                    continue;
+                }
+                bool fetched = false;
                 try
                 {
                     HttpResponseMessage response = await client.GetAsync(myUrl + "GetVideo/" + Uri.EscapeDataString(mySystemInfo.GroupCode) + "/" + Uri.EscapeDataString(mySystemInfo.GroupPassword) + "/" + Uri.EscapeDataString(fetch.UserName));
@@ -45,7 +51,7 @@ namespace zenneTo
                     {
                         continue;
                     }
-                    myVideoFetches.Remove(fetch);
+                    fetched = true;
                     DateTime time = DateTime.Parse(response.Headers.GetValues("X-Time").First(), CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind).ToLocalTime();
                     MessagingCenter.Send(new DirectoryCheckMessage { System = "Android" }, "DirectoryCheckMessage");
                     string path = Path.Combine(myMovieDirectory, fetch.UserName + "_" + time.ToString("yyyyMMdd_HHmmss") + ".mp4");
@@ -57,6 +63,14 @@ namespace zenneTo
                 catch (Exception ex)
                 {
                     ex2 = ex;
+                }
+                finally
+                {
+                    // Not there yet: asked for again at the next tick
+                    if (!fetched)
+                    {
+                        myVideoFetches.Add(fetch);
+                    }
                 }
             }
         }

@@ -7,6 +7,7 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xunit;
 using zenneTo.Dtos;
+using zenneTo.Messages;
 using zenneTo.Models;
 
 namespace zenneTo.Tests
@@ -42,10 +43,18 @@ namespace zenneTo.Tests
             await TestApp.StartAsync(new SystemInfo { GroupCode = info.GroupCode, GroupPassword = info.GroupPassword, UserName = "Anna", TrackedUser = true, MonitorUser = true, GroupSize = 3 }, new Location(61, 25));
             var main = await TestApp.WaitPage<TrackerMainPage>();
             Assert.True(await TestApp.WaitFor(() => TestApp.ListItems<UserView>(main).Any(v => v.UserName == "Bob" && v.GeneralInfo != "No location yet")));
+            // two fetch timers tick together (one press's 70 s tick, the next one's 10 s tick): the video comes once
+            var ticks = new object();
+            MessagingCenter.Subscribe<VideoFetchTimerStartMessage>(ticks, "VideoFetchTimerStartMessage", m =>
+            {
+                MessagingCenter.Send(new VideoFetchTimerMessage(), "VideoFetchTimerMessage");
+                MessagingCenter.Send(new VideoFetchTimerMessage(), "VideoFetchTimerMessage");
+            });
             press.Time = DateTime.UtcNow;
             await TestApp.PostJson("SetLocation", press);
             await TestApp.FireAlarm();
-            Assert.True(await TestApp.WaitFor(() => Handset.Notifications.Any(n => n.EndsWith("Bob : VIDEO ALERT RECEIVED!!!")), 25000), "no video alert");
+            Assert.True(await TestApp.WaitFor(() => Handset.Notifications.Any(n => n.EndsWith("Bob : VIDEO ALERT RECEIVED!!!"))), "no video alert");
+            MessagingCenter.Unsubscribe<VideoFetchTimerStartMessage>(ticks, "VideoFetchTimerStartMessage");
             Assert.Equal(video, File.ReadAllBytes(Assert.Single(Movies())));
 
             // Bob moves on; Videos of Bob: SHOW VIDEO opens the file, SHOW LOCATION shows where it was taken
@@ -56,6 +65,7 @@ namespace zenneTo.Tests
             var videos = await TestApp.Open<VideoHistoryList>(main, "VideosButton");
             var rows = TestApp.Get<ListView>(videos, "listView");
             var row = await TestApp.Run(() => Assert.Single(TestApp.ListItems<UserView>(videos)));
+            Assert.Single(Handset.Notifications, n => n.EndsWith("Bob : VIDEO ALERT RECEIVED!!!"));
             await TestApp.Run(() => rows.SelectedItem = row);
             await TestApp.Answer("SHOW VIDEO");
             Assert.True(await TestApp.WaitFor(() => Launcher.Opened.Contains(Movies()[0])));
