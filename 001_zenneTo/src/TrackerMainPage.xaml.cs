@@ -275,7 +275,9 @@ namespace zenneTo
             var index = SelectedIndex();
             if (!started || index == -1) { return; }
             var page = new AlertHistory();
-            page.SetParameters(_connection, myUsers, index, myUsers.Length, myLocationSender.GetMyLocation(), false);
+            // AlertHistoryList moves the user it shows to the alert's place: it gets copies, the list keeps the reported places
+            var users = myUsers.Select(u => new UserInfo { UserName = u.UserName, MySymbol = u.MySymbol, Latitude = u.Latitude, Longitude = u.Longitude }).ToArray();
+            page.SetParameters(_connection, users, index, users.Length, myLocationSender.GetMyLocation(), false);
             Navigation.PushAsync(page);
         }
 

@@ -168,6 +168,7 @@ namespace zenneTo.Tests
         {
             await Start(1, new AlertDto { AlertMainType = "Battery alert", AlertDetailType = "", PlaceName = "", AlertBatteryLimit = 20 });
             await Report(60.3, 24.3, battery: 10);
+            await Report(60.5, 24.5);
             var history = await OpenForBob<AlertHistory>("AlertHistoryButton");
             await TestApp.Run(() => TestApp.Get<TimePicker>(history, "startTimePicker").Time = TimeSpan.Zero);
             await TestApp.Click(history, "OkButton");
@@ -177,6 +178,7 @@ namespace zenneTo.Tests
             await TestApp.Run(() => TestApp.Get<ListView>(list, "listView").SelectedItem = views[0]);
             var map = await TestApp.WaitPage<MapPage>();
             Assert.Equal(60.3, (await TestApp.Run(() => TestApp.Get<CustomMap>(map, "customMap").Latitudes)).Single());
+            Assert.Equal(60.5, Bob().Latitude); // the main page's Bob stays where he reported
         }
 
         [Fact]
