@@ -1,4 +1,5 @@
 using Android.App;
+using Android.Content;
 using zenneTo;
 using zenneTo.Droid;
 
@@ -17,7 +18,10 @@ namespace zenneTo
         void Starting()
         {
 
-            Application.Context.StartActivity(typeof(MainActivity));
+            // The application context has no task, so starting an activity needs NewTask.
+            Intent intent = new Intent(Application.Context, typeof(MainActivity));
+            intent.AddFlags(ActivityFlags.NewTask);
+            Application.Context.StartActivity(intent);
 
            
         }

@@ -27,8 +27,14 @@ namespace Android.Content
         };
 
         public Permission CheckSelfPermission(string permission) => Handset.IsGranted(permission) ? Permission.Granted : Permission.Denied;
-        public void StartActivity(Intent intent) => Handset.StartActivity(intent);
-        public void StartActivity(Type type) => Handset.StartActivity(new Intent(this, type));
+        public void StartActivity(Intent intent)
+        {
+            // As Android 9 and later: outside an activity, a start needs a task of its own
+            if (!(this is Activity) && !intent.Flags.HasFlag(ActivityFlags.NewTask))
+                throw new InvalidOperationException("Calling startActivity() from outside of an Activity context requires the FLAG_ACTIVITY_NEW_TASK flag.");
+            Handset.StartActivity(intent);
+        }
+        public void StartActivity(Type type) => StartActivity(new Intent(this, type));
         public void StartService(Intent service) => Handset.StartService(service);
         public void StartForegroundService(Intent service) => Handset.StartService(service);
         public void StopService(Intent service) => Handset.StopService(service);
@@ -58,8 +64,9 @@ namespace Android.Content
 
         public Intent SetAction(string action) { Action = action; return this; }
         public Intent SetData(Net.Uri data) { Data = data; return this; }
-        public Intent AddFlags(ActivityFlags flags) => this;
-        public Intent SetFlags(ActivityFlags flags) => this;
+        public ActivityFlags Flags { get; private set; }
+        public Intent AddFlags(ActivityFlags flags) { Flags |= flags; return this; }
+        public Intent SetFlags(ActivityFlags flags) { Flags = flags; return this; }
         public Intent AddCategory(string category) => this;
         public Intent PutExtra(string name, bool value) => this;
     }
