@@ -84,10 +84,13 @@ namespace zenneTo.Tests
                 Assert.NotNull(await AnnaReport(l => (l.Latitude, l.Longitude, l.Battery) == (61.0, 25.0, 50)));
                 Assert.True(Logged(log, g => g.Any(l => l.Contains("wake lock released"))));
 
-                // Settings' tracking off: the report carries no position
+                // Settings' tracking off: the report carries no position; the screen turned on before the tick holds the
+                // wake lock no longer than the tick
                 await TestApp.PostJson("SetOperationalMode", new UserDto { GroupCode = code, GroupPassword = Pw, UserName = "Anna", Reserved1 = "000" });
+                Handset.ScreenOn();
                 await Report(60.1, 24);
                 Assert.NotNull(await AnnaReport(l => l.Latitude == 0));
+                Assert.True(await TestApp.WaitFor(() => Logged(log, g => g.Last(l => l.Contains("wake lock")).Contains("released"))));
             }
             finally { Handset.Log = Console.WriteLine; }
         }

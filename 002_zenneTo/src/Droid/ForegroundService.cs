@@ -269,9 +269,13 @@ namespace zenneTo.Droid
 
 		private void ActivateWakeLock()
 		{
+			// Held once: each tick end releases it, so a screen turned on does not hold it for good
 			if (myWakeLock != null)
 			{
-				myWakeLock.Acquire();
+				if (!myWakeLock.IsHeld)
+				{
+					myWakeLock.Acquire();
+				}
 			}
 		}
 
