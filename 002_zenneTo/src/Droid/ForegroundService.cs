@@ -118,6 +118,19 @@ namespace zenneTo.Droid
 			myAlarmManager.Cancel(myPendingIntent);
 			MessagingCenter.Send(new ForeGroundStoppedMessage(), "ForeGroundStoppedMessage");
 		}
+		// A service ended without EndServices leaves no handler behind for the next one
+		public override void OnDestroy()
+		{
+			Accelerometer.ReadingChanged -= Accelerometer_ReadingChanged;
+			Accelerometer.ShakeDetected -= Accelerometer_OnShaked;
+			MessagingCenter.Unsubscribe<DisplayOnMessage>(this, "DisplayOnMessage");
+			MessagingCenter.Unsubscribe<TickedMessage>(this, "TickedMessage");
+			MessagingCenter.Unsubscribe<TickedEndMessage>(this, "TickedEndMessage");
+			MessagingCenter.Unsubscribe<SystemShutdownMessage>(this, "SystemShutdownMessage");
+			MessagingCenter.Unsubscribe<StartTickServiceMessage>(this, "StartTickServiceMessage");
+			base.OnDestroy();
+		}
+
 		public override StartCommandResult OnStartCommand(Intent intent, StartCommandFlags flags, int startId)
 		{
 			return StartCommandResult.RedeliverIntent;
