@@ -229,7 +229,7 @@ namespace zenneTo
 
 		async void UpdateDbAndCloud()
 		{
-			var client = new System.Net.Http.HttpClient();
+			using var client = new System.Net.Http.HttpClient();
 			List<string> checkUserName = new List<string>();
 			List<int> checkColor = new List<int>();
 			bool notValid = false;
@@ -254,7 +254,8 @@ namespace zenneTo
 					DisplayAlert("Network connection error", "Please try again later", "OK");
 					OkButton.IsEnabled = true;
 				});
-				notValid = true;
+				await OkButton.FadeTo(1, 1000, Easing.SinIn);
+				return;
             }
 			if (notValid)
 			{
@@ -311,7 +312,7 @@ namespace zenneTo
         {
 			var colorUsed = new int[500];
 			int userCount = 0;
-			var client = new System.Net.Http.HttpClient();
+			using var client = new System.Net.Http.HttpClient();
 			List<UserDto> checkUsers = null;
 			try
 			{
@@ -326,7 +327,9 @@ namespace zenneTo
 					label3.Text = "";
 					DisplayAlert("Network connection error", "Please try again later", "OK");
 					ex2 = e1;
+					OkButton.IsEnabled = true;
 				});
+				await OkButton.FadeTo(1, 1000, Easing.SinIn);
 				return;
 			}
 			for (var ii = 0;  ii< 10; ii++)
@@ -411,7 +414,7 @@ namespace zenneTo
 		}
 		async void UpdateUserCloud()
         {
-			var client = new System.Net.Http.HttpClient();
+			using var client = new System.Net.Http.HttpClient();
 			var result1 = "";
 			UserDto updatedUser = new UserDto();
 			updatedUser.UserName = userName;
@@ -450,14 +453,17 @@ namespace zenneTo
 			{
 				var requestUri1 = myUrl + "SetUser";
 				var jsonData = Newtonsoft.Json.JsonConvert.SerializeObject(updatedUser);
-				await client.PostAsync(requestUri1, new System.Net.Http.StringContent(jsonData, System.Text.Encoding.UTF8, "application/json"));
+				(await client.PostAsync(requestUri1, new System.Net.Http.StringContent(jsonData, System.Text.Encoding.UTF8, "application/json"))).EnsureSuccessStatusCode();
 			} catch (Exception e)
 			{
 				Device.BeginInvokeOnMainThread(() => {
 					DisplayAlert("Network connection error", "Please try again later", "OK");
 					ex2 = e;
 				});
+				// not joined: the setup stored for it goes, so OK again stores one
+				await _connection.DeleteAsync(newsystem);
 				OkButton.IsEnabled = true;
+				await OkButton.FadeTo(1, 1000, Easing.SinIn);
 				return;
 				}
 			MessagingCenter.Send(new InternalStatusMessage { Status = "User stored1" }, "InternalStatusMessage");

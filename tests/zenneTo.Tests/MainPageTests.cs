@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
 using System.Net.Http;
 using System.Reflection;
 using System.Threading;
@@ -106,6 +107,7 @@ namespace zenneTo.Tests
         public async Task JoinGroup()
         {
             var code = await Group();
+            using var net = new FlakyNetwork();
             await TestApp.StartAsync();
             var (left, page) = await Reopen<ExistingUser>("join1");
             await TestApp.Enter(page, "groupcode", "nosuchcode");
@@ -119,6 +121,16 @@ namespace zenneTo.Tests
             await Label(page, "label3", "There is already user with this name in the group. Ask group admin to delete user or use other name!");
 
             await TestApp.Enter(page, "username", "Ben");
+            // the network fails at each step of the join: the user is told once, and OK is there to try again
+            foreach (var (failing, answer) in new[] { ("GetGroupAdmin", (HttpStatusCode?)null), ("GetSymbols", null), ("SetUser", HttpStatusCode.InternalServerError) })
+            {
+                (net.Failing, net.Answer) = (failing, answer);
+                await TestApp.Click(page, "OkButton");
+                await TestApp.Answer("OK", "Network connection error");
+                Assert.True(await TestApp.WaitFor(() => TestApp.Get<ImageButton>(page, "OkButton") is var ok && ok.IsEnabled && ok.Opacity > 0.99), failing);
+                Assert.False(await TestApp.WaitFor(() => Handset.PendingDialog != null, 1000), failing);
+            }
+            net.Failing = null;
             await TestApp.Click(page, "OkButton");
             var main = await TestApp.WaitPage<TrackerMainPage>();
             Assert.True(await Lists(main, "Ben", "Bob"));

@@ -28,16 +28,22 @@ namespace zenneTo.Tests
 
         static TestApp()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            var port = FreePort();
             Url = $"http://127.0.0.1:{port}/api/";
             Environment.SetEnvironmentVariable("ZENNETO_URL", Url);
             var server = Assembly.Load("Server").EntryPoint;
             new Thread(() => server.Invoke(null, new object[] { new[] { "--urls", $"http://127.0.0.1:{port}" } })) { IsBackground = true }.Start();
             for (var i = 0; i < 100 && !Up(); i++)
                 Thread.Sleep(100);
+        }
+
+        public static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
         }
 
         static bool Up()
