@@ -60,7 +60,7 @@ namespace zenneTo
             myInfo = myinfo;
             _connection = connection1;
 
-            // By default non-admin users can't change protection level.
+            // Hidden until OnAppearing shows them to a non-admin user, whose phone the group code protects.
             passprotection.IsVisible = false;
             passtext.IsVisible = false;
 
@@ -131,12 +131,15 @@ namespace zenneTo
         async private void Back_Clicked(System.Object sender, System.EventArgs e)
         {
             // Send new parameters
+            // A save closes the page once it has landed or failed, so a failure is told here
             if ((protectionStatus != passprotection.IsChecked)||(trackingStatus != tracking.IsChecked)||(onlyalertsStatus != onlyalerts.IsChecked))
             {
                 Save_Parameters();
             }
-
-            Navigation.PopAsync();
+            else
+            {
+                Navigation.PopAsync();
+            }
         }
 
         // Go to Terms
@@ -149,6 +152,13 @@ namespace zenneTo
         async private void Privacy_Clicked(object sender, EventArgs e)
         {
             await Browser.OpenAsync("https://www.locator.example/privacy-statement", BrowserLaunchMode.SystemPreferred);
+        }
+
+        // Off the stack it stops answering, else every Settings page opened before answers a later save
+        protected override void OnDisappearing()
+        {
+            if (Parent != null) return;
+            MessagingCenter.Unsubscribe<SettingsInternalMessage>(this, "SettingsInternalMessage");
         }
 
         // Setup messages from Listener
@@ -230,7 +240,7 @@ namespace zenneTo
                 string url = myUrl + "SetOperationalMode";
                 string jsonData = Newtonsoft.Json.JsonConvert.SerializeObject(newSettings);
 
-                await client.PostAsync(url, new StringContent(jsonData, Encoding.UTF8, "application/json"));
+                (await client.PostAsync(url, new StringContent(jsonData, Encoding.UTF8, "application/json"))).EnsureSuccessStatusCode();
             }
             catch (Exception ex1)
             {

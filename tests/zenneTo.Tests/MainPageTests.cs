@@ -166,6 +166,7 @@ namespace zenneTo.Tests
         public async Task SettingsAndPasswordProtection()
         {
             var code = await Group(member: "Anna");
+            using var net = new FlakyNetwork();
             var main = await Phone(code, "Anna");
             var settings = await TestApp.Open<Settings>(main, "SettingsButton");
             typeof(Settings).GetField("client", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(settings, new HttpClient(new LateHandler()));
@@ -190,6 +191,13 @@ namespace zenneTo.Tests
             settings = await TestApp.WaitPage<Settings>();
             Assert.True(await TestApp.Run(() => !TestApp.Get<CheckBox>(settings, "tracking").IsChecked
                 && TestApp.Get<CheckBox>(settings, "onlyalerts").IsChecked && TestApp.Get<CheckBox>(settings, "passprotection").IsChecked));
+
+            // a save the network loses is told on the page, which closes then
+            net.Failing = "SetOperationalMode";
+            await TestApp.Run(() => TestApp.Get<CheckBox>(settings, "tracking").IsChecked = true);
+            await TestApp.Tap(settings, "Back");
+            await TestApp.Answer("OK", "Network connection error");
+            await TestApp.WaitPage<TrackerMainPage>();
         }
 
         [Fact]
