@@ -41,6 +41,7 @@ namespace zenneTo
         bool useStart;
         bool useEnd;
         bool subscriptionCalled;
+        bool subscriptionAsked;
 
         string battRandomId;
         string waveRandomId;
@@ -254,7 +255,7 @@ namespace zenneTo
                     {
                         batteryLimitTemp = 0;
                         if (message.Name != null)
-                        { batteryLimitTemp = int.Parse(message.Name); }
+                        { int.TryParse(message.Name, out batteryLimitTemp); }
                         if (batteryLimitTemp < 1 || batteryLimitTemp > 90)
                         {
                             Device.BeginInvokeOnMainThread(() =>
@@ -306,7 +307,11 @@ namespace zenneTo
                     if(savingCounter <1)
                     {
                         MessagingCenter.Send(new PlaceAlertUpdateMessage { Name = "Alert" }, "PlaceAlertMessage");
-                        Navigation.PopAsync();
+                        // Back from the Subscription page, OnAppearing closes the list
+                        if (!subscriptionCalled)
+                        {
+                            Navigation.PopAsync();
+                        }
                     }
                 });
             });
@@ -427,7 +432,7 @@ namespace zenneTo
                 else if (useended.IsToggled) { savingCounter++; Save_Alert("Activity notification", "End use", "", 0); }
             }
 
-            for (int n = 0; n < numberOfPlaces; n++)
+            for (int n = 0; n < numberOfPlaces && myPlaceViewList != null; n++)
             {
                 if (myPlaceList[n].EnterAlert != myPlaceViewList[n * 2].IsSelected || myPlaceList[n].LeaveAlert != myPlaceViewList[n * 2 + 1].IsSelected)
                 {
@@ -455,7 +460,7 @@ namespace zenneTo
 
         private async void DeleteAlertCloud(string randomid)
         {
-            System.Net.Http.HttpClient client = new System.Net.Http.HttpClient();
+            using System.Net.Http.HttpClient client = new System.Net.Http.HttpClient();
             AlertDto a = new AlertDto();
             a.GroupCode = _systemInfo.GroupCode;
             a.GroupPassword = _systemInfo.GroupPassword;
@@ -465,23 +470,31 @@ namespace zenneTo
             a.Reserved1 = "";
             a.Reserved2 = "";
 
+            bool commError = false;
             try
             {
                 var uri = myUrl + "DeleteAlert/" + _systemInfo.GroupCode + "/" + _systemInfo.GroupPassword + "/" + _systemInfo.UserName + "/" + randomid;
                 var json = JsonConvert.SerializeObject(a);
-                await client.DeleteAsync(uri);
+                (await client.DeleteAsync(uri)).EnsureSuccessStatusCode();
 
             }
             catch (Exception)
             {
+                commError = true;
             }
+            Device.BeginInvokeOnMainThread(() => {
+                if (commError && !networkErrorShown)
+                {
+                    DisplayAlert("Network error", "Try again later", "OK");
+                }
+            });
 
             MessagingCenter.Send(new AlertSaveCompletedMessage { }, "AlertSaveCompletedMessage");
         }
 
         private async void GetPlaces()
         {
-            System.Net.Http.HttpClient client = new System.Net.Http.HttpClient();
+            using System.Net.Http.HttpClient client = new System.Net.Http.HttpClient();
 
             List<Place> myTempList = new List<Place>();
             string uri;
@@ -509,13 +522,14 @@ namespace zenneTo
 
             catch (Exception ex1)
             {
+                ShowLoadError();
                 return;
             }
         }
 
         private async void GetAlerts()
         {
-            System.Net.Http.HttpClient client = new System.Net.Http.HttpClient();
+            using System.Net.Http.HttpClient client = new System.Net.Http.HttpClient();
             List<Alert> myTempList = new List<Alert>();
             string uri;
             try
@@ -543,25 +557,40 @@ namespace zenneTo
             catch (Exception exo)
             {
                 ex2 = exo;
+                ShowLoadError();
                 return;
             }
+        }
+
+        // Places or alerts did not load: told once, the page stays empty
+        void ShowLoadError()
+        {
+            Device.BeginInvokeOnMainThread(() => {
+                if (!networkErrorShown)
+                {
+                    networkErrorShown = true;
+                    DisplayAlert("Network error", "Try again later", "OK");
+                }
+            });
         }
 
         private async void Save_Alert(string alertType, string alertDetail, string placeName, int limit)
         {
             if (myInfo.SubscriptionType == 0)
             {
-                bool yesRespond = await DisplayAlert("Alerts cannot be activated in FREE version.", "Do you want to activate alerts?", "Yes", "No");
-                if (yesRespond)
+                // Asked once for all the changes; each save not made completes, and the last closes the list
+                if (!subscriptionAsked)
                 {
-                    Subscription subform = new Subscription(myUrl, myInfo, mySubscriptionManager);
-                    await Navigation.PushAsync(subform);
-                    subscriptionCalled = true;
+                    subscriptionAsked = true;
+                    bool yesRespond = await DisplayAlert("Alerts cannot be activated in FREE version.", "Do you want to activate alerts?", "Yes", "No");
+                    if (yesRespond)
+                    {
+                        Subscription subform = new Subscription(myUrl, myInfo, mySubscriptionManager);
+                        await Navigation.PushAsync(subform);
+                        subscriptionCalled = true;
+                    }
                 }
-                else
-                {
-                    await Navigation.PopAsync();
-                }
+                MessagingCenter.Send(new AlertSaveCompletedMessage { }, "AlertSaveCompletedMessage");
                 return;
             }
 
@@ -572,7 +601,7 @@ namespace zenneTo
 
             var uri = myUrl + "AddAlert";
 
-            HttpClient client = new HttpClient();
+            using HttpClient client = new HttpClient();
             AlertDto a = new AlertDto();
 
             a.GroupCode = _systemInfo.GroupCode;
@@ -598,6 +627,7 @@ namespace zenneTo
                 var json = JsonConvert.SerializeObject(a);
                 var content = new StringContent(json, Encoding.UTF8, "application/json");
                 resMessage = await client.PostAsync(uri, content);
+                resMessage.EnsureSuccessStatusCode();
             }
             catch (Exception exd)
             {

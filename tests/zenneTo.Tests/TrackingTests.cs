@@ -98,13 +98,28 @@ namespace zenneTo.Tests
         [Fact]
         public async Task AlertSettingsAreSavedForPremiumAndRefusedForFree()
         {
+            using var net = new FlakyNetwork();
             await Start();
+            // alerts that do not load are told, and Back leaves the page
+            net.Failing = "GetAlerts/";
             var page = await OpenForBob<AlertList2>("AlertsButton");
+            await TestApp.Answer("OK", "Network error");
+            await TestApp.Tap(page, "Back");
+            await TestApp.WaitPage<TrackerMainPage>();
+            net.Failing = null;
+
+            page = await OpenForBob<AlertList2>("AlertsButton");
             Assert.True(await TestApp.WaitFor(() => TestApp.Get<Label>(page, "batterytext1").Text == "Battery alert" && TestApp.Get<ListView>(page, "placeAlertView").ItemsSource != null));
-            await TestApp.Run(() => TestApp.Get<Switch>(page, "battery1").IsToggled = true);
-            var popup = await TestApp.WaitPopup<SetName>();
-            await TestApp.Type(popup, "Num1", "20");
-            await TestApp.Tap(popup, "OK");
+            async Task Limit(string text)
+            {
+                await TestApp.Run(() => TestApp.Get<Switch>(page, "battery1").IsToggled = true);
+                var popup = await TestApp.WaitPopup<SetName>();
+                await TestApp.Type(popup, "Num1", text);
+                await TestApp.Tap(popup, "OK");
+            }
+            await Limit("20.5");
+            await TestApp.Answer("OK", "between 1....90%");
+            await Limit("20");
             await TestApp.Run(() =>
             {
                 foreach (var name in new[] { "alert1", "movestarted", "usestarted", "useended" }) TestApp.Get<Switch>(page, name).IsToggled = true;
@@ -124,15 +139,16 @@ namespace zenneTo.Tests
             await TestApp.WaitPage<TrackerMainPage>();
             Assert.DoesNotContain(await TestApp.GetJson<List<AlertDto>>($"GetAlerts/{code}/{Pw}/Anna/Bob"), a => a.AlertMainType == "Battery alert");
 
-            // FREE: refused; with Yes the Subscription page comes, and back from it the list closes too
+            // FREE: refused, asked once for all the changes; with Yes the Subscription page comes, and back from it the list closes too
             await Start(subscription: 0);
             foreach (var answer in new[] { "No", "Yes" })
             {
                 page = await OpenForBob<AlertList2>("AlertsButton");
                 Assert.True(await TestApp.WaitFor(() => TestApp.Get<ListView>(page, "placeAlertView").ItemsSource != null));
-                await TestApp.Run(() => TestApp.Get<Switch>(page, "alert1").IsToggled = true);
+                await TestApp.Run(() => { TestApp.Get<Switch>(page, "alert1").IsToggled = true; TestApp.Get<Switch>(page, "movestarted").IsToggled = true; });
                 await TestApp.Tap(page, "Back");
                 await TestApp.Answer(answer, "FREE version");
+                Assert.False(await TestApp.WaitFor(() => Handset.PendingDialog != null, 1000), answer);
                 if (answer == "Yes")
                 {
                     await TestApp.WaitPage<Subscription>();
