@@ -181,11 +181,10 @@ namespace zenneTo
             var httpClient = new HttpClient();
             selectedIndex = _placeList.IndexOf(selectedPlace);
 
-
+            if (selectedPlace == null || selectedPlace.PlaceName == "") { listView.SelectedItem = null; return; }
             string text1 = "SHOW " + selectedPlace.PlaceName + " ON MAP";
             var action = await DisplayActionSheet(null, "Cancel", "Delete Place", text1);
 
-            if (selectedPlace.PlaceName == "" || selectedPlace == null) return;
             if (action == "Delete Place")
             {
                 string text2 = "Deleting " + selectedPlace.PlaceName;
@@ -234,18 +233,20 @@ namespace zenneTo
             try
             {
                 var result = await httpClient.DeleteAsync(addString2);
+                result.EnsureSuccessStatusCode();
 
                 _placeList.Remove(_placeList[selectedIndex]);
 
                 // the main page's geofences follow, as after a save
-                if (result.IsSuccessStatusCode)
-                    MessagingCenter.Send(new PlaceAlertUpdateMessage { Name = "Place" }, "PlaceAlertMessage");
+                MessagingCenter.Send(new PlaceAlertUpdateMessage { Name = "Place" }, "PlaceAlertMessage");
 
 
             }
             catch (Exception)
             {
-
+                // not deleted: told as a failed save is, and the place stays
+                connectionError = true;
+                OnAppearing();
             }
 
         }

@@ -106,6 +106,7 @@ namespace zenneTo.Tests
         [Fact]
         public async Task AroundMeShownOnTheMapThenDeleted()
         {
+            using var net = new FlakyNetwork();
             await Start();
             await TestApp.Tap(await TestApp.Open<PlaceParameters>(main, "PlacesButton"), "Back");
             await TestApp.WaitPage<TrackerMainPage>();
@@ -124,10 +125,21 @@ namespace zenneTo.Tests
             Assert.Equal(((61d, 25d), 300d, "Around Me"), await TestApp.Run(() => (At(map.Circles.Single().Center), map.Circles.Single().Radius, map.Markers.Single().Title)));
             await TestApp.Back();
 
+            // a delete the service refuses is told, and the place stays
             await TestApp.WaitPage<PlaceParameters>();
-            await TestApp.Run(() => TestApp.Get<ListView>(places, "listView").SelectedItem = place);
-            await TestApp.Answer("Delete Place");
-            await TestApp.Answer("Yes", "Deleting Around Me");
+            async Task Delete()
+            {
+                await TestApp.Run(() => TestApp.Get<ListView>(places, "listView").SelectedItem = place);
+                await TestApp.Answer("Delete Place");
+                await TestApp.Answer("Yes", "Deleting Around Me");
+            }
+            (net.Failing, net.Answer) = ("DeletePlace", System.Net.HttpStatusCode.InternalServerError);
+            await Delete();
+            await TestApp.Answer("Ok", "Server connection error.");
+            Assert.Contains(place, await TestApp.Run(() => TestApp.ListItems<Place>(places).ToList()));
+            Assert.Single(await Stored());
+            net.Failing = null;
+            await Delete();
             Assert.True(await TestApp.WaitFor(() => !TestApp.ListItems<Place>(places).Contains(place)));
             Assert.Empty(await Stored());
             await Tick(() => !BobStatus().Contains("at Around Me")); // the geofence went with it
