@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 using zenneTo.Models;
 using zenneTo.Messages;
 using SQLite;
@@ -60,9 +61,11 @@ namespace zenneTo
         async void AddAlertToDb(AlertLog newAlert1)
         {
             bool returnResult = false;
-            while (!returnResult)
+            int tries = 0;
+            while (!returnResult && tries < 10)
             {
-                //tracks queries that happen and retry if database is currently doing some task
+                //tracks queries that happen and retry a while if database is currently doing some task
+                tries++;
                 try
                 {
                     await _connection.InsertAsync(newAlert1);
@@ -72,6 +75,7 @@ namespace zenneTo
                 {
                     ex2 = ex;
                     returnResult = false;
+                    await Task.Delay(100);
                 }
                 
             }
