@@ -388,7 +388,18 @@ namespace zenneTo
 
         public async void GeoCodeAddress(Position pobjPosition)
         {
-            IEnumerable<string> possibleAddresses = await _Geocoder.GetAddressesForPositionAsync(pobjPosition);
+            IEnumerable<string> possibleAddresses;
+            try
+            {
+                possibleAddresses = await _Geocoder.GetAddressesForPositionAsync(pobjPosition);
+            }
+            catch (Exception geocodeEx)
+            {
+                // as in GeoCodeAddress2: with no network there is no address
+                ex2 = geocodeEx;
+                streetAddress = " ";
+                return;
+            }
 
             geoCodedAddress = possibleAddresses.ToList<string>();
 
