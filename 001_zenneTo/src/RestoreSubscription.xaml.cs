@@ -225,6 +225,7 @@ namespace zenneTo
             groupCode = z;
 
 			codeValid = true;
+			Process_User_Name();
         }
 
 		async void Process_User_Name()
@@ -233,8 +234,7 @@ namespace zenneTo
 			string x = "ABCDEFGHIJKLMNOPQRSTUWVWXYZ";
 			char x2;
 			bool found;
-			System.Net.Http.HttpClient client;
-			client = new System.Net.Http.HttpClient();
+			using System.Net.Http.HttpClient client = new System.Net.Http.HttpClient();
             List<string> NameList = new List<string>();
             List<int> NameColor = new List<int>();
 			
@@ -276,6 +276,7 @@ namespace zenneTo
 			userNameValid = true;
 			userName = name;
 
+			if (!codeValid) { return; }
 			try
 			{
 				string myurlGet;
@@ -404,9 +405,7 @@ namespace zenneTo
 		{
 			int nn, i;
 			string myurlGet;
-			System.Net.Http.HttpClient client;
-
-			client = new System.Net.Http.HttpClient();
+			using System.Net.Http.HttpClient client = new System.Net.Http.HttpClient();
 
 			adminValid = false;
 
