@@ -292,7 +292,7 @@ namespace zenneTo
         {
             string uri;
             Random rnd1 = new Random();
-            HttpClient client = new HttpClient();
+            using HttpClient client = new HttpClient();
             var dto1 = new UserDto();
 
             systemPassword = CreatePassword();
