@@ -7,8 +7,8 @@ using System.Threading.Tasks;
 namespace zenneTo.Tests
 {
     /// <summary>The network between the phone and the service, for the apps started while it is in use: a request
-    /// whose path holds Failing gets no answer (the connection drops, as when the phone loses its network), or the
-    /// status Answer when one is set; every other request is passed on to the service.</summary>
+    /// whose path holds Failing gets an answer that breaks off (as when the phone loses its network), or the status
+    /// Answer when one is set; every other request is passed on to the service.</summary>
     public sealed class FlakyNetwork : IDisposable
     {
         readonly HttpListener listener = new HttpListener();
@@ -39,7 +39,7 @@ namespace zenneTo.Tests
             var path = c.Request.RawUrl;
             if (Failing != null && path.Contains(Failing))
             {
-                if (Answer == null) { c.Response.ContentLength64 = 1; c.Response.Abort(); return; } // the answer breaks off
+                if (Answer == null) { c.Response.ContentLength64 = 1; c.Response.Abort(); return; } // a byte promised, none sent
                 c.Response.StatusCode = (int)Answer;
                 c.Response.Close();
                 return;

@@ -118,6 +118,7 @@ namespace zenneTo.Droid
 			myAlarmManager.Cancel(myPendingIntent);
 			MessagingCenter.Send(new ForeGroundStoppedMessage(), "ForeGroundStoppedMessage");
 		}
+
 		// A service ended without EndServices leaves no handler behind for the next one
 		public override void OnDestroy()
 		{
