@@ -42,8 +42,8 @@ namespace zenneTo
 			username.Text = "";
 			label3.Text = "";
 			myPlatform = DeviceInfo.Platform;
-			image1.Source = ImageSource.FromResource("zenneTo.Images.icons8-user-groups-96.png", (System.Reflection.Assembly)null);
-			image2.Source = ImageSource.FromResource("zenneTo.Images.username.png", (System.Reflection.Assembly)null);
+			image1.Source = ImageSource.FromResource("zenneTo.Images.icons8-user-groups-96.png");
+			image2.Source = ImageSource.FromResource("zenneTo.Images.username.png");
 			mySubscriptionManager = new SubscriptionManager(myUrl);
 			processOver = false;
 			pricingModel = 0;
@@ -161,18 +161,18 @@ namespace zenneTo
 			}
 			label3.Text = "";
 			var index = 0;
-			string groupcode2 = "";
+			string upperCode = "";
 			while (index < 10)
 			{
-				groupcode2 = groupcode2 + char.ToUpper(groupCode[index]);
+				upperCode = upperCode + char.ToUpper(groupCode[index]);
 				index++;
 			}
-			groupCode = groupcode2;
+			groupCode = upperCode;
 			codeValid = true;
 		}
 		void Process_User_Name()
 		{
-			string alfabet = "ABCDEFGHIJKLMNOPQRSTUWVWXYZ";
+			string alphabet = "ABCDEFGHIJKLMNOPQRSTUWVWXYZ";
 			if (userName == "" || userName == null)
             {
 				return;
@@ -186,9 +186,9 @@ namespace zenneTo
 				userNameValid = false;
 				return;
 			}
-			for (int ii = 0; ii < alfabet.Length; ii++)
+			for (int ii = 0; ii < alphabet.Length; ii++)
 			{
-				if (firstLetter == alfabet[ii])
+				if (firstLetter == alphabet[ii])
 				{
 					letterFound = true;
 					break;
@@ -230,8 +230,6 @@ namespace zenneTo
 		async void UpdateDbAndCloud()
 		{
 			using var client = new System.Net.Http.HttpClient();
-			List<string> checkUserName = new List<string>();
-			List<int> checkColor = new List<int>();
 			bool notValid = false;
 			label3.Text = "";
 			try
@@ -271,8 +269,8 @@ namespace zenneTo
 				var requestUri = myUrl + "GetUsers/" + groupCode + "/" + receivedPassword;
 				var result = await client.GetStringAsync(requestUri);
 				List <UserDto> checkUsers = Newtonsoft.Json.JsonConvert.DeserializeObject<List<UserDto>>(result);
-				var index = checkUsers.Count;
-				if (index >= 50)
+				var userCount = checkUsers.Count;
+				if (userCount >= 50)
 				{
 					Device.BeginInvokeOnMainThread(() => {
 						label3.Text = "There is already max number of users (50) in the group. Please ask group admin to delete unactive users";
@@ -281,7 +279,7 @@ namespace zenneTo
 				}
 				else
 				{
-					for (var ii = 0; ii < index; ii++)
+					for (var ii = 0; ii < userCount; ii++)
 					{
 						if (checkUsers[ii].UserName == userName)
 						{
@@ -415,7 +413,6 @@ namespace zenneTo
 		async void UpdateUserCloud()
         {
 			using var client = new System.Net.Http.HttpClient();
-			var result1 = "";
 			UserDto updatedUser = new UserDto();
 			updatedUser.UserName = userName;
 			updatedUser.GroupCode = groupCode;
