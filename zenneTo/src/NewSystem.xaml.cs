@@ -112,7 +112,7 @@ namespace zenneTo
         private void MoveToMainPage()
         {
 
-            var tempurl = "Group code is: " + systemCode;
+            var groupCodeTitle = "Group code is: " + systemCode;
 
             MessagingCenter.Send(new Messages.DataBaseReadyMessage { DatabaseStatus = "created" },
                      "DataBaseMessage");
@@ -121,7 +121,7 @@ namespace zenneTo
 
             Device.BeginInvokeOnMainThread(() =>
             {
-                DisplayAlert(tempurl, "Group code and details sent to you by email", "OK");
+                DisplayAlert(groupCodeTitle, "Group code and details sent to you by email", "OK");
                 Navigation.PopAsync();
             });
 
@@ -210,11 +210,11 @@ namespace zenneTo
 
             }
 
-            char firstLetters = char.ToUpper(checkname[0]);
+            char firstLetter = char.ToUpper(checkname[0]);
 
             foreach (char character in alphabets)
             {
-                if (firstLetters == character)
+                if (firstLetter == character)
                 {
                     result = true;
                     break;
@@ -229,7 +229,7 @@ namespace zenneTo
             }
 
             label3.Text = "";
-            mySymbol = "red_Marker" + firstLetters + ".png";
+            mySymbol = "red_Marker" + firstLetter + ".png";
             myColor = 0;
             userName = checkname;
             userNameValid = true;
@@ -260,8 +260,6 @@ namespace zenneTo
 
         private async void OkButton_Clicked(System.Object sender, System.EventArgs e)
         {
-            var platform1 = DeviceInfo.Platform;
-
             if (!userNameValid) { label3.Text = "Name is not correct"; return; }
 
             if(!emailAddressValid) { label3.Text = "E-mail address is not correct"; return; }
