@@ -149,9 +149,9 @@ namespace zenneTo.Tests
             await TestApp.Enter(page, "groupcode", code);
             await TestApp.Enter(page, "username", "Bob");
             Assert.True(await TestApp.WaitFor(() => TestApp.Get<object>(page, "receivedPassword") != null)); // the admin's name checked
-            await TestApp.Enter(page, "admic", "1234");
+            await TestApp.Enter(page, "admincode", "1234");
             await Label(page, "label3", "Admin code not valid. Code can be found from mail sent when group was created.");
-            await TestApp.Enter(page, "admic", "4242");
+            await TestApp.Enter(page, "admincode", "4242");
             await Label(page, "label3", "");
             await TestApp.Run(() => TestApp.Get<CheckBox>(page, "license").IsChecked = true);
             await TestApp.Click(page, "OkButton");

@@ -123,7 +123,7 @@ namespace zenneTo
                 if (message.Info == "admin")
                 {
                     adminCode = message.Name;
-					admic.Text = "   " + adminCode;
+					admincode.Text = "   " + adminCode;
 					Process_Admincode();
                 }
 			})
@@ -200,7 +200,7 @@ namespace zenneTo
         void Process_Groupcode()
         {
 			char letter;
-            string x, z;
+            string letterText, upperCode;
 
             if (groupCode == "" || groupCode == null) { return; }
 
@@ -213,16 +213,16 @@ namespace zenneTo
 
             label3.Text = "";
 
-            x = "";
-            z = "";
+            letterText = "";
+            upperCode = "";
             for (int i = 0; i < 10; i++)
             {
 				letter = groupCode[i];
 				letter = Char.ToUpper(letter);
-				x = letter.ToString();
-				z = z + x;
+				letterText = letter.ToString();
+				upperCode = upperCode + letterText;
             }
-            groupCode = z;
+            groupCode = upperCode;
 
 			codeValid = true;
 			Process_User_Name();
@@ -231,12 +231,10 @@ namespace zenneTo
 		async void Process_User_Name()
 		{
 			int i;
-			string x = "ABCDEFGHIJKLMNOPQRSTUWVWXYZ";
-			char x2;
+			string alphabet = "ABCDEFGHIJKLMNOPQRSTUWVWXYZ";
+			char firstLetter;
 			bool found;
 			using System.Net.Http.HttpClient client = new System.Net.Http.HttpClient();
-            List<string> NameList = new List<string>();
-            List<int> NameColor = new List<int>();
 			
 			if (userName == "" || userName == null) { return; }
 
@@ -244,7 +242,7 @@ namespace zenneTo
 
 			name = userName;
 
-			x2 = Char.ToUpper(name[0]);
+			firstLetter = Char.ToUpper(name[0]);
 
 			found = false;
 
@@ -256,9 +254,9 @@ namespace zenneTo
 			}
 
 	
-			for (i = 0; i < x.Length; i++)
+			for (i = 0; i < alphabet.Length; i++)
 			{
-				if (x2 == x[i])
+				if (firstLetter == alphabet[i])
 				{
 					found = true;
 					break;
@@ -392,8 +390,6 @@ namespace zenneTo
 	        newsystem.LastLocationRead=DateTime.UtcNow.ToLocalTime();
 			newsystem.GroupSize = 3;
 			await _connection.InsertAsync(newsystem);
-
-			InternalStatusMessage x = new InternalStatusMessage();
 
 			MessagingCenter.Send(new InternalStatusMessage { Status = "User stored3" }, "InternalStatusMessage");
 
