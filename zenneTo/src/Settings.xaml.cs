@@ -177,14 +177,14 @@ namespace zenneTo
             });
 
         }
-        void Tracking_PropertyChanged(System.Object sender, System.EventArgs e)
+        void Tracking_CheckedChanged(System.Object sender, System.EventArgs e)
         {
             if (tracking.IsChecked)
             {
                 onlyalerts.IsChecked = false;
             }
         }
-        void OnlyAlerts_PropertyChanged(System.Object sender, System.EventArgs e)
+        void OnlyAlerts_CheckedChanged(System.Object sender, System.EventArgs e)
         {
             if (onlyalerts.IsChecked)
             {
