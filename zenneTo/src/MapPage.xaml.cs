@@ -25,7 +25,7 @@ namespace zenneTo
             InitializeComponent();
         }
 
-        public void SetPins(UserInfo[] myUsers, int index, int numberOfUsers, Location myLocation1, bool systemIsOs)
+        public void SetPins(UserInfo[] myUsers, int index, int numberOfUsers, Location myLocation1, bool systemIsIos)
         {
             myLocation = myLocation1;
             if (index != -1)
@@ -41,7 +41,7 @@ namespace zenneTo
                 customMap.MapShowType = 0;
                 customMap.IsShowingUser = false;
 
-                if (systemIsOs)
+                if (systemIsIos)
                 {
                     var pin = new CustomPin
                     {
@@ -64,7 +64,7 @@ namespace zenneTo
                 customMap.MoveToRegion(MapSpan.FromCenterAndRadius(set_points1, Distance.FromMeters(500)));
             } else
             {
-                int hi = 0;
+                int usersWithLocation = 0;
                 for (int i = 0; i < numberOfUsers; i++)
                 {
                     if (myUsers[i].Latitude == 0 && myUsers[i].Longitude == 0)
@@ -76,9 +76,9 @@ namespace zenneTo
                     latitudes.Add(myUsers[i].Latitude);
                     longitudes.Add(myUsers[i].Longitude);
                     symbols.Add(myUsers[i].MySymbol);
-                    hi++;
+                    usersWithLocation++;
                 }
-                numberOfUsers = hi;
+                numberOfUsers = usersWithLocation;
                 var count = numberOfUsers;
                 CalculateCenter(count);
                 CalculateRange(count);
@@ -88,7 +88,7 @@ namespace zenneTo
                 customMap.Symbols = symbols;
                 customMap.MapShowType = 0;
                 customMap.IsShowingUser = true;
-                if (systemIsOs)
+                if (systemIsIos)
                 {
                     customMap.IsShowingUser = false;
                     for (int i = 0; i < numberOfUsers; i++)
@@ -124,7 +124,7 @@ namespace zenneTo
             }
         }
 
-        public void SetCirle(string myGeofenceName, int myGeofenceRange, double myLatitude, double myLongitude, int showType, bool systemIsOs)
+        public void SetCircle(string myGeofenceName, int myGeofenceRange, double myLatitude, double myLongitude, int showType, bool systemIsIos)
         {
             pinNames.Add(myGeofenceName);
             latitudes.Add(myLatitude);
@@ -138,7 +138,7 @@ namespace zenneTo
             customMap.IsShowingUser = false;
 
             Position set_points1 = new Position(myLatitude, myLongitude);
-            if (systemIsOs)
+            if (systemIsIos)
             {
                 var pin = new CustomPin
                 {
@@ -166,7 +166,7 @@ namespace zenneTo
 
         }
 
-        public void SetRoute(List<LocationLog> locations, bool systemIsOs)
+        public void SetRoute(List<LocationLog> locations, bool systemIsIos)
         {
             var count = locations.Count;
             for(int i = 0; i < count; i++)
@@ -181,7 +181,7 @@ namespace zenneTo
 
             CalculateCenter2(count);
             CalculateRange2(count);
-            if (systemIsOs && count > 0)
+            if (systemIsIos && count > 0)
             {
                 var pin = new CustomPin
                 {

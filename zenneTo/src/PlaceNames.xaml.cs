@@ -308,7 +308,7 @@ namespace zenneTo
             if (currentPlatform == DevicePlatform.Android)   // Doesn't work in Android. Problem with Pin and Custom Pin
                 androidFix = false;
 
-            myMapPage.SetCirle(placeName, range, myLocation.Latitude, myLocation.Longitude, 1, androidFix);  // at this stage size is not known, tune size to map constantly!
+            myMapPage.SetCircle(placeName, range, myLocation.Latitude, myLocation.Longitude, 1, androidFix);  // at this stage size is not known, tune size to map constantly!
 
             await SaveButton.FadeTo(0, 1000, Easing.SinInOut);
             Device.BeginInvokeOnMainThread(() =>

@@ -178,7 +178,6 @@ namespace zenneTo
 
         async void Handle_ItemSelected3()
         {
-            var httpClient = new HttpClient();
             selectedIndex = _placeList.IndexOf(selectedPlace);
 
             if (selectedPlace == null || selectedPlace.PlaceName == "") { listView.SelectedItem = null; return; }
@@ -204,13 +203,12 @@ namespace zenneTo
             else if (action == text1)
             {
 
-                int aroundMe = _placeList.IndexOf(selectedPlace);
-                var myBrowser = DeviceInfo.Platform;
-                Boolean browserOk;
-                browserOk = true;
-                if (myBrowser == DevicePlatform.Android) browserOk = false;
+                var myPlatform = DeviceInfo.Platform;
+                Boolean systemIsIos;
+                systemIsIos = true;
+                if (myPlatform == DevicePlatform.Android) systemIsIos = false;
                 MapPage myMapPage = new MapPage();
-                myMapPage.SetCirle(_placeList[selectedIndex].PlaceName, _placeList[selectedIndex].Range, _placeList[selectedIndex].Latitude, _placeList[selectedIndex].Longitude, 3, browserOk);
+                myMapPage.SetCircle(_placeList[selectedIndex].PlaceName, _placeList[selectedIndex].Range, _placeList[selectedIndex].Latitude, _placeList[selectedIndex].Longitude, 3, systemIsIos);
 
                 await Navigation.PushAsync(myMapPage);
 
@@ -261,7 +259,7 @@ namespace zenneTo
             var httpClient = new HttpClient();
             Random rnd = new Random();
  
-            int i1;
+            int randomNumber;
             String addString;
 
             PlaceDto placeDto = new PlaceDto();
@@ -282,8 +280,8 @@ namespace zenneTo
             placeDto.Latitude = latitude;
             placeDto.Longitude = longitude;
             placeDto.Range = range;
-            i1 = rnd.Next(0, 1000000);
-            placeDto.RandomId = i1.ToString();
+            randomNumber = rnd.Next(0, 1000000);
+            placeDto.RandomId = randomNumber.ToString();
             placeDto.Reserved1 = "";
             placeDto.Reserved2 = "";
 
@@ -319,7 +317,7 @@ namespace zenneTo
             Boolean colorToggle = true;
             try
             {
-                int i1;
+                int placeCount;
 
 
                 Place myPlace;
@@ -328,20 +326,20 @@ namespace zenneTo
 
                 string addString = myUrl + "GetPlaces/" + PathSegment(_systemInfo.GroupCode) + "/" + PathSegment(_systemInfo.GroupPassword) + "/" + PathSegment(_systemInfo.UserName);
                 var json = await httpClient.GetStringAsync(addString);
-                var abc = JsonConvert.DeserializeObject<List<PlaceDto>>(json);
-                i1 = abc.Count;
+                var placeDtoList = JsonConvert.DeserializeObject<List<PlaceDto>>(json);
+                placeCount = placeDtoList.Count;
 
-                if (i1 == 0) { noplaces.IsVisible = true; noplaces.Text = "No places yet defined"; }
+                if (placeCount == 0) { noplaces.IsVisible = true; noplaces.Text = "No places yet defined"; }
                 else { noplaces.IsVisible = false; noplaces.Text = ""; }
 
-                for (int i = 0; i < i1; i++)
+                for (int i = 0; i < placeCount; i++)
                 {
                     myPlace = new Place();
-                    myPlace.PlaceName = abc[i].PlaceName;
-                    myPlace.Latitude = abc[i].Latitude;
-                    myPlace.Longitude = abc[i].Longitude;
-                    myPlace.Range = abc[i].Range;
-                    myPlace.RandomId = abc[i].RandomId;
+                    myPlace.PlaceName = placeDtoList[i].PlaceName;
+                    myPlace.Latitude = placeDtoList[i].Latitude;
+                    myPlace.Longitude = placeDtoList[i].Longitude;
+                    myPlace.Range = placeDtoList[i].Range;
+                    myPlace.RandomId = placeDtoList[i].RandomId;
 
                     if (colorToggle == false)
                     {
@@ -364,7 +362,7 @@ namespace zenneTo
                     else
                     {
                      myPlace.Image = ImageSource.FromResource("zenneTo.Images.placemarker.png");
-                     myPlace.PlaceAddress = abc[i].PlaceAddress + ",  Range: " + abc[i].Range.ToString() + " m";
+                     myPlace.PlaceAddress = placeDtoList[i].PlaceAddress + ",  Range: " + placeDtoList[i].Range.ToString() + " m";
                     }
                     myPlace.PlaceDetails = myPlace.PlaceName;
 
