@@ -536,19 +536,19 @@ namespace zenneTo
             {
                 uri = myUrl + "GetAlerts/" + _systemInfo.GroupCode + "/" + _systemInfo.GroupPassword + "/" + _systemInfo.UserName + "/" + alertUser;
                 var responseString = await client.GetStringAsync(uri);
-                var groupuserDtoList = JsonConvert.DeserializeObject<List<AlertDto>>(responseString);
+                var alertDtoList = JsonConvert.DeserializeObject<List<AlertDto>>(responseString);
 
-                int number = groupuserDtoList.Count;
+                int number = alertDtoList.Count;
                 numberOfAlerts = number;
                 for (int n = 0; n < number; n++)
                 {
                     Alert alertL = new Alert();
-                    alertL.AlertMainType = groupuserDtoList[n].AlertMainType;
-                    alertL.PlaceName = groupuserDtoList[n].PlaceName;
-                    alertL.AlertDetailType = groupuserDtoList[n].AlertDetailType;
-                    alertL.AlertTimeLimit = groupuserDtoList[n].AlertTimeLimit;
-                    alertL.AlertBatteryLimit = groupuserDtoList[n].AlertBatteryLimit;
-                    alertL.RandomId = groupuserDtoList[n].RandomId;
+                    alertL.AlertMainType = alertDtoList[n].AlertMainType;
+                    alertL.PlaceName = alertDtoList[n].PlaceName;
+                    alertL.AlertDetailType = alertDtoList[n].AlertDetailType;
+                    alertL.AlertTimeLimit = alertDtoList[n].AlertTimeLimit;
+                    alertL.AlertBatteryLimit = alertDtoList[n].AlertBatteryLimit;
+                    alertL.RandomId = alertDtoList[n].RandomId;
                     myTempList.Add(alertL);
                 }
                 myAlertList = myTempList;
