@@ -24,7 +24,7 @@ namespace zenneTo
         private int numberOfPlaces;
         private Place[] activePlaceList;
         NotificationSender myNotificationSender;
-        LocationReceiver myLocationreceiver;
+        LocationReceiver myLocationReceiver;
         LocationSender myLocationSender;
         public AlertController(string myUrl1, SQLiteAsyncConnection connection1, SystemInfo mysystem)
         {
@@ -36,7 +36,7 @@ namespace zenneTo
         }
         public void SetLocationReceiver(LocationReceiver locationreceiver)
         {
-            myLocationreceiver = locationreceiver;
+            myLocationReceiver = locationreceiver;
         }
         public void SetLocationSender(LocationSender locationsender)
         {
@@ -46,8 +46,8 @@ namespace zenneTo
         {
             try
             {
-                string myconnection = myUrl + "GetAlertControl/" + Uri.EscapeDataString(systemInfo.GroupCode) + "/" + Uri.EscapeDataString(systemInfo.GroupPassword) + "/" + Uri.EscapeDataString(systemInfo.UserName);
-                string content = await client.GetStringAsync(myconnection);
+                string url = myUrl + "GetAlertControl/" + Uri.EscapeDataString(systemInfo.GroupCode) + "/" + Uri.EscapeDataString(systemInfo.GroupPassword) + "/" + Uri.EscapeDataString(systemInfo.UserName);
+                string content = await client.GetStringAsync(url);
                 List<AlertDto> myAlertList = JsonConvert.DeserializeObject<List<AlertDto>>(content);
                 CreateAlertList(myAlertList);
             }
@@ -58,8 +58,8 @@ namespace zenneTo
         {
             try
             {
-                string myconnection = myUrl + "GetPlaces/" + Uri.EscapeDataString(systemInfo.GroupCode) + "/" + Uri.EscapeDataString(systemInfo.GroupPassword) + "/" + Uri.EscapeDataString(systemInfo.UserName);
-                string content = await client.GetStringAsync(myconnection);
+                string url = myUrl + "GetPlaces/" + Uri.EscapeDataString(systemInfo.GroupCode) + "/" + Uri.EscapeDataString(systemInfo.GroupPassword) + "/" + Uri.EscapeDataString(systemInfo.UserName);
+                string content = await client.GetStringAsync(url);
                 List<PlaceDto> myPlaceList = JsonConvert.DeserializeObject<List<PlaceDto>>(content);
                 CreatePlaceList(myPlaceList);
             }
@@ -148,7 +148,7 @@ namespace zenneTo
                     string endtext = " : LOW BATTERY ALERT!!!";
                     myNotificationSender.SendNotification(username, currentAlertInfo[alertindex].AlertMainType, currentAlertInfo[alertindex].AlertDetailType, endtext, 1, userInfo.LastSeen, userInfo.Latitude, userInfo.Longitude);
                     userInfo.BatteryAlertActive = true;
-                    myLocationreceiver.SetBatteryAlert(username);
+                    myLocationReceiver.SetBatteryAlert(username);
                 }
             }else if (batteryLevel > currentAlertInfo[alertindex].AlertBatteryLimit + 2)
             {
@@ -182,7 +182,7 @@ namespace zenneTo
                     {
                         string endtext = " arrived to " + activePlaceList[placeIndex].PlaceName;
                         myNotificationSender.SendNotification(userInfo.UserName, currentAlertInfo[alertindex].AlertMainType, currentAlertInfo[alertindex].AlertDetailType, endtext, 0, userInfo.LastSeen, userInfo.Latitude, userInfo.Longitude);
-                        myLocationreceiver.SetNotificationStatus(currentAlertInfo[alertindex].AlertUser, "Arrived to ", currentAlertInfo[alertindex].PlaceName);
+                        myLocationReceiver.SetNotificationStatus(currentAlertInfo[alertindex].AlertUser, "Arrived to ", currentAlertInfo[alertindex].PlaceName);
                     }
                 }
             }
@@ -195,7 +195,7 @@ namespace zenneTo
                     {
                         string endtext = " left from " + previousplace;
                         myNotificationSender.SendNotification(userInfo.UserName, currentAlertInfo[alertindex].AlertMainType, currentAlertInfo[alertindex].AlertDetailType, endtext, 0, userInfo.LastSeen, userInfo.Latitude, userInfo.Longitude);
-                        myLocationreceiver.SetNotificationStatus(currentAlertInfo[alertindex].AlertUser, "Left from ", currentAlertInfo[alertindex].PlaceName);
+                        myLocationReceiver.SetNotificationStatus(currentAlertInfo[alertindex].AlertUser, "Left from ", currentAlertInfo[alertindex].PlaceName);
                     }
                 }
             }
@@ -241,7 +241,7 @@ namespace zenneTo
                 }
                 string endtext = " : ALERT RECEIVED!!!";
                 myNotificationSender.SendNotification(userInfo.UserName, currentAlertInfo[alertindex].AlertMainType, currentAlertInfo[alertindex].AlertDetailType, endtext, 1, userInfo.LastSeen, userInfo.Latitude, userInfo.Longitude);
-                myLocationreceiver.SetPressAlert(userInfo.UserName);
+                myLocationReceiver.SetPressAlert(userInfo.UserName);
                 userInfo.PressAlert = false;
             }
         }
@@ -268,7 +268,7 @@ namespace zenneTo
                 {
                     string endtext = " : PHONE MOVING STARTED!";
                     myNotificationSender.SendNotification(userInfo.UserName, currentAlertInfo[alertindex].AlertMainType, currentAlertInfo[alertindex].AlertDetailType, endtext, 0, userInfo.LastSeen, userInfo.Latitude, userInfo.Longitude);
-                    myLocationreceiver.SetNotificationStatus(currentAlertInfo[alertindex].AlertUser, "Moving started ", "");
+                    myLocationReceiver.SetNotificationStatus(currentAlertInfo[alertindex].AlertUser, "Moving started ", "");
                 }
             }
             if (userInfo.MovingStatus == false)
@@ -277,7 +277,7 @@ namespace zenneTo
                 {
                     string endtext = " : PHONE MOVING STOPPED!";
                     myNotificationSender.SendNotification(userInfo.UserName, currentAlertInfo[alertindex].AlertMainType, currentAlertInfo[alertindex].AlertDetailType, endtext, 0, userInfo.LastSeen, userInfo.Latitude, userInfo.Longitude);
-                    myLocationreceiver.SetNotificationStatus(currentAlertInfo[alertindex].AlertUser, "Moving stopped ", "");
+                    myLocationReceiver.SetNotificationStatus(currentAlertInfo[alertindex].AlertUser, "Moving stopped ", "");
                 }
             }
         }
@@ -305,7 +305,7 @@ namespace zenneTo
                 {
                     string endtext = " : PHONE USE STARTED!";
                     myNotificationSender.SendNotification(userInfo.UserName, currentAlertInfo[alertindex].AlertMainType, currentAlertInfo[alertindex].AlertDetailType, endtext, 0, userInfo.LastSeen, userInfo.Latitude, userInfo.Longitude);
-                    myLocationreceiver.SetNotificationStatus(currentAlertInfo[alertindex].AlertUser, "Phone use started ", "");
+                    myLocationReceiver.SetNotificationStatus(currentAlertInfo[alertindex].AlertUser, "Phone use started ", "");
                 }
             }
             if (userInfo.InUseStatus == false)
@@ -314,7 +314,7 @@ namespace zenneTo
                 {
                     string endtext = " : PHONE USE STOPPED!";
                     myNotificationSender.SendNotification(userInfo.UserName, currentAlertInfo[alertindex].AlertMainType, currentAlertInfo[alertindex].AlertDetailType, endtext, 0, userInfo.LastSeen, userInfo.Latitude, userInfo.Longitude);
-                    myLocationreceiver.SetNotificationStatus(currentAlertInfo[alertindex].AlertUser, "Phone use stopped ", "");
+                    myLocationReceiver.SetNotificationStatus(currentAlertInfo[alertindex].AlertUser, "Phone use stopped ", "");
                 }
             }
         }
