@@ -19,12 +19,12 @@ namespace zenneTo
         public void SendNotification(string username, string alertmaintype,string alertdetailtype, string message1, int alerttype, DateTime alerttime, double latitude, double longitude)
         {
             string message;
-            int sdkVersion = 0;
+            int majorVersion = 0;
             switch (DeviceInfo.Platform)
             {
                 case var platform when platform == DevicePlatform.Android:
                     {
-                        sdkVersion = DeviceInfo.Version.Major;
+                        majorVersion = DeviceInfo.Version.Major;
                     }
                     break;
             }
@@ -40,7 +40,7 @@ namespace zenneTo
             //add newAlert to database
             AddAlertToDb(newAlert);
             //assigned only for android platform
-            if ((DeviceInfo.Platform == DevicePlatform.Android) && (sdkVersion >= 8))
+            if ((DeviceInfo.Platform == DevicePlatform.Android) && (majorVersion >= 8))
             {
                 //send notification to alertpage
                 MessagingCenter.Send<NotificationMessage>(new NotificationMessage() { Message=message, AlertType =alerttype}, "NotificationMessage");
