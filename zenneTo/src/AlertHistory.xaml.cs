@@ -103,10 +103,10 @@ namespace zenneTo
             dateend = endDate.Date;
             dateend = dateend.Add(endTime);
 
-            var e = (await _connection.Table<AlertLog>().ToListAsync()).Where(
+            var userLog = (await _connection.Table<AlertLog>().ToListAsync()).Where(
                 l => l.Time > datestart && l.Time < dateend && l.AlertUser == selectedUser.UserName && l.AlertMainType != "Movie" );
 
-            List<AlertLog> histList = e.ToList();
+            List<AlertLog> histList = userLog.ToList();
             await OkButton.FadeTo(0, 1000, Easing.SinInOut);
             historyClicked = true;
 

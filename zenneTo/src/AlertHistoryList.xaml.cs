@@ -61,7 +61,7 @@ namespace zenneTo
             List<UserView> temp = new List<UserView>();
 
             UserView utemp;
-            bool imgfortime = false;
+            bool colorToggle = false;
 
             for (int i = 0; i < Num; i++)
             {
@@ -71,15 +71,15 @@ namespace zenneTo
 
                 utemp.GeneralInfo = alertHistoryList[i].Text1;
 
-                if (imgfortime == false)
+                if (colorToggle == false)
                 {
                     utemp.BackColor = "#eff2f4";
-                    imgfortime = true;
+                    colorToggle = true;
                 }
                 else
                 {
                     utemp.BackColor = "White";
-                    imgfortime = false;
+                    colorToggle = false;
                 }
 
                 if (alertHistoryList[i].AlertMainType == "Place notification")
