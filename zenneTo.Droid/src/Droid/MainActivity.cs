@@ -61,8 +61,8 @@ namespace zenneTo.Droid
             int Dwidth = Resources.DisplayMetrics.WidthPixels;
             int Dheight = Resources.DisplayMetrics.HeightPixels;
             float scalefactor = Resources.DisplayMetrics.Density;
-            App.ScreenWidth = (((float)Dwidth - 0.5f) / scalefactor);
-            App.ScreenHeight = (((float)Dheight - 0.5f) / scalefactor);
+            App.ScreenWidth = ((Dwidth - 0.5f) / scalefactor);
+            App.ScreenHeight = ((Dheight - 0.5f) / scalefactor);
 
             LoadApplication(new App());
             Xamarin.Essentials.Platform.Init(this, bundle);
@@ -133,7 +133,7 @@ namespace zenneTo.Droid
             {
                 var pendingIntent = PendingIntent.GetBroadcast(context.ApplicationContext, 0, alarmIntent, 0);
                 var alarmManager = (AlarmManager)context.GetSystemService(AlarmService);
-                alarmManager.SetRepeating(AlarmType.ElapsedRealtimeWakeup, SystemClock.ElapsedRealtime(), (long)(60000), pendingIntent);
+                alarmManager.SetRepeating(AlarmType.ElapsedRealtimeWakeup, SystemClock.ElapsedRealtime(), 60000, pendingIntent);
             }
         }
 
@@ -294,7 +294,7 @@ namespace zenneTo.Droid
             Notification notification;
             if (alert_type == 1)
             {
-                ISpanned message = HtmlCompat.FromHtml("<span style=color:red><strong>" + message1 + "</strong>",0);
+                ISpanned message = HtmlCompat.FromHtml("<span style=color:red><strong>" + message1 + "</strong>",HtmlCompat.FromHtmlModeLegacy);
                 
                 notification = new NotificationCompat.Builder(this, CHANNEL_ID)
                 .SetContentTitle("ZenneTo Alert!!")
