@@ -42,7 +42,7 @@ namespace zenneTo.Droid
 			accelerationInitialized = false;
 			myWakeLock = null;
 
-			if ((int)Build.VERSION.SdkInt >= 26)
+			if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
 			{
 				NotificationChannel channel = new NotificationChannel("Startti", "Channel", NotificationImportance.Default) { Description = "Foreground Service Channel" };
 
@@ -65,7 +65,7 @@ namespace zenneTo.Droid
 					 .SetContentTitle("ZenneTo")
 					 .SetContentText("Tap arrow on right to open send alert")
 					 .SetSmallIcon(Resource.Drawable.placeholder1_4x4)
-					 .SetPriority(2)
+					 .SetPriority((int)NotificationPriority.Max)
 					 .AddAction(1, spanned, PendingIntent.GetBroadcast(ApplicationContext, 0, intentNotifClicked, PendingIntentFlags.UpdateCurrent))
 					 .SetLargeIcon(bitmap)
 					 .SetOngoing(true);
@@ -177,9 +177,9 @@ namespace zenneTo.Droid
 
 			totalShakes++;
 
-			var today = shakeStarted.AddMilliseconds(1400);
+			var shakeWindowEnd = shakeStarted.AddMilliseconds(1400);
 
-			if (DateTime.Now > today)
+			if (DateTime.Now > shakeWindowEnd)
 			{
 				shakeCounter = 1;
 				shakeStarted = DateTime.Now;
@@ -205,7 +205,7 @@ namespace zenneTo.Droid
 		{
 			InUseDetectedMessage message;
 			AccelerometerData acceleData = e.Reading;
-			DateTime today;
+			DateTime inUseResendTime;
 			double DEVIATION = 0.050;
 
 			if (accelerationInitialized)
@@ -230,8 +230,8 @@ namespace zenneTo.Droid
 
 				if (deltaX > DEVIATION || deltaY > DEVIATION || deltaZ > DEVIATION )
 				{
-					today = lastInUseSent.AddSeconds(20);
-					if (DateTime.Now > today)
+					inUseResendTime = lastInUseSent.AddSeconds(20);
+					if (DateTime.Now > inUseResendTime)
 					{
 						message = new InUseDetectedMessage();
 						message.InUseDetected = true;
