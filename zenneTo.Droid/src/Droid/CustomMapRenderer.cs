@@ -115,8 +115,8 @@ namespace zenneTo.Droid
                         // return null and the cast throw.
                         jpgPngString = jpgPngString.Replace(".jpg", "").Replace(".png", "");
                         int resID = (int)typeof(Resource.Drawable).GetField(jpgPngString).GetValue(null);
-                        Bitmap w = BitmapFactory.DecodeResource(Context.Resources, resID);
-                        markerOptions.SetIcon(BitmapDescriptorFactory.FromBitmap(w));
+                        Bitmap bitmap = BitmapFactory.DecodeResource(Context.Resources, resID);
+                        markerOptions.SetIcon(BitmapDescriptorFactory.FromBitmap(bitmap));
                     }
                     else
                     {
@@ -175,8 +175,8 @@ namespace zenneTo.Droid
                 MarkerOptions markerOptions = new MarkerOptions();
                 string jpgPngString = "red_MarkerS";
                 int resID = (int)typeof(Resource.Drawable).GetField(jpgPngString).GetValue(null);
-                Bitmap w = BitmapFactory.DecodeResource(Context.Resources, resID);
-                markerOptions.SetIcon(BitmapDescriptorFactory.FromBitmap(w));
+                Bitmap bitmap = BitmapFactory.DecodeResource(Context.Resources, resID);
+                markerOptions.SetIcon(BitmapDescriptorFactory.FromBitmap(bitmap));
                 LatLng latLng = new LatLng(formsMap.Latitudes[0], formsMap.Longitudes[0]);
                 markerOptions.SetPosition(latLng);
                 // The title is whatever pinName was last set, and it may be null.
@@ -186,8 +186,8 @@ namespace zenneTo.Droid
                 markerOptions = new MarkerOptions();
                 jpgPngString = "red_MarkerE";
                 resID = (int)typeof(Resource.Drawable).GetField(jpgPngString).GetValue(null);
-                w = BitmapFactory.DecodeResource(Context.Resources, resID);
-                markerOptions.SetIcon(BitmapDescriptorFactory.FromBitmap(w));
+                bitmap = BitmapFactory.DecodeResource(Context.Resources, resID);
+                markerOptions.SetIcon(BitmapDescriptorFactory.FromBitmap(bitmap));
                 latLng = new LatLng(formsMap.Latitudes[sizeOfList-1], formsMap.Longitudes[sizeOfList-1]);
                 markerOptions.SetPosition(latLng);
                 markerOptions.SetTitle(pinName);
