@@ -3,7 +3,7 @@
 // JSON member names are the app's DTO member names (PascalCase); input is read case-insensitively.
 // A path or body carrying group code + password answers 401 unless both match a group.
 //
-// Paths added for [tracking] and [video]:
+// The location and video paths:
 //   POST SetLocation  body LocationDto { GroupCode, GroupPassword, UserName, Latitude, Longitude, Altitude (double),
 //        Battery (int), Moving, InUse, PressAlert, GpsOk (bool), AlertType ("" or "Video"), Time (DateTime UTC) }
 //        stores it as that user's latest report. PressAlert/AlertType stay as last pressed, with PressTime = the Time

@@ -15,7 +15,7 @@ using zenneTo.Models;
 
 namespace zenneTo.Tests
 {
-    // [main]: the main page and the group-setup, settings, subscription and exit jobs, through the app's own pages
+    // The main page and the group setup, settings, subscription and exit, through the app's own pages
     public class MainPageTests
     {
         const string Pw = "pw";

@@ -13,7 +13,7 @@ using zenneTo.Models;
 
 namespace zenneTo.Tests
 {
-    // [places]: Anna's places (PlaceParameters, PlaceNames, SetName) and the maps CustomMapRenderer draws (MapPage)
+    // Anna's places (PlaceParameters, PlaceNames, SetName) and the maps CustomMapRenderer draws (MapPage)
     public class PlacesTests
     {
         SystemInfo info;

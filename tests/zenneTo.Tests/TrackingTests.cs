@@ -12,7 +12,7 @@ using zenneTo.Models;
 
 namespace zenneTo.Tests
 {
-    // [tracking]: this phone's user Anna tracks Bob, the group's admin, whose reports the test posts through SetLocation
+    // This phone's user Anna tracks Bob, the group's admin, whose reports the test posts through SetLocation
     public class TrackingTests
     {
         const string Pw = "pw";

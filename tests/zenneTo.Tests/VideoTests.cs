@@ -12,7 +12,7 @@ using zenneTo.Models;
 
 namespace zenneTo.Tests
 {
-    // [video]: Bob's phone presses the alert button; Anna, who has a press alert set for Bob, gets his video
+    // Bob's phone presses the alert button; Anna, who has a press alert set for Bob, gets his video
     public class VideoTests
     {
         static string[] Movies() => Directory.GetFiles(Path.Combine(Handset.DataDir, "storage", "Movies"));
