@@ -43,7 +43,7 @@ new Thread(() =>
                 case "click": Handset.Run(() => (Handset.Named<IButtonController>(Shown(page), rest) ?? Get<Button>(page, b => b.Text == rest, rest)).SendClicked()).Wait(); break;
                 case "check": Handset.Run(() => Named<CheckBox>(page, rest).IsChecked ^= true).Wait(); break;
                 case "type": Handset.Run(() => Named<InputView>(page, words[1]).Text = words.Length > 2 ? words[2] : "").Wait(); break;
-                case "done": Handset.Run(() => ((IEntryController)Named<Entry>(page, rest)).SendCompleted()).Wait(); break;
+                case "done": Handset.Run(() => Named<Entry>(page, rest).SendCompleted()).Wait(); break;
                 case "toggle": Handset.Run(() => (Handset.Named<Switch>(Shown(page), rest) ?? Get<Switch>(Row(page, rest).Cell, s => true, rest)).IsToggled ^= true).Wait(); break;
                 case "set": Handset.Run(() => Set(Named<Element>(page, words[1]), words[2])).Wait(); break;
                 case "select": Handset.Run(() => { var (list, item, _) = Row(page, rest); list.SelectedItem = item; }).Wait(); break;
@@ -94,7 +94,7 @@ static (ListView List, object Item, Element Cell) Row(Element page, string text)
 }
 
 static IEnumerable<ListView> Lists(Element element)
-    => element is ListView list ? new[] { list } : ((IElementController)element).LogicalChildren.SelectMany(Lists);
+    => element is ListView list ? new[] { list } : element.LogicalChildren.SelectMany(Lists);
 
 // what a row shows: its labels' texts and its switches
 static IEnumerable<string> Texts(Element element)
@@ -103,7 +103,7 @@ static IEnumerable<string> Texts(Element element)
     if (element is Label label && !string.IsNullOrEmpty(label.Text)) yield return label.Text;
     if (element is Switch s) yield return s.IsToggled ? "[on]" : "[off]";
     if (element is TextCell t) { yield return t.Text; yield return t.Detail; }
-    foreach (var child in element is ViewCell c ? new[] { c.View } : (IEnumerable<Element>)((IElementController)element).LogicalChildren)
+    foreach (var child in element is ViewCell c ? new[] { c.View } : (IEnumerable<Element>)element.LogicalChildren)
         foreach (var text in Texts(child)) yield return text;
 }
 
@@ -139,7 +139,7 @@ static void Show(Element page)
                 if (row != "") Console.WriteLine("    - " + row);
         }
         else
-            foreach (var child in ((IElementController)e).LogicalChildren)
+            foreach (var child in e.LogicalChildren)
                 Walk(child);
     }
     Walk(page);

@@ -184,7 +184,7 @@ namespace zenneTo.Tests
             await TestApp.WaitPage<TrackerMainPage>();
             Assert.True(await TestApp.WaitFor(() => TestApp.Get<UserDto>(main, "myInfo").PasswordProtect));
             var password = await TestApp.Open<PasswordProtection>(main, "SettingsButton");
-            Task Type(string text) => TestApp.Run(() => { var e = TestApp.Get<Entry>(password, "Password"); e.Text = text; ((IEntryController)e).SendCompleted(); });
+            Task Type(string text) => TestApp.Run(() => { var e = TestApp.Get<Entry>(password, "Password"); e.Text = text; e.SendCompleted(); });
             await Type("ABCDEFGHIJ");
             await Label(password, "label1", "Incorrect password!");
             await Type(code.ToLower());

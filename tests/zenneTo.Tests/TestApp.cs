@@ -145,7 +145,7 @@ namespace zenneTo.Tests
         public static T Find<T>(Element element, Func<T, bool> match) where T : Element => Handset.Find(element, match);
 
         /// <summary>The user presses the button that shows this text.</summary>
-        public static Task Tap(Element page, string text) => Run(() => ((IButtonController)Find<Button>(page, b => b.Text == text)).SendClicked());
+        public static Task Tap(Element page, string text) => Run(() => Find<Button>(page, b => b.Text == text).SendClicked());
 
         /// <summary>The button opens a SetName popup; the text is typed there and OK pressed.</summary>
         public static async Task Enter(Page page, string button, string text)

@@ -268,7 +268,7 @@ namespace Phone
 
         /// <summary>The first element of type T, the given one or below it, that match accepts.</summary>
         public static T Find<T>(Element element, Func<T, bool> match) where T : Element
-            => element is T t && match(t) ? t : ((IElementController)element).LogicalChildren.Select(c => Find(c, match)).FirstOrDefault(x => x != null);
+            => element is T t && match(t) ? t : element.LogicalChildren.Select(c => Find(c, match)).FirstOrDefault(x => x != null);
 
         /// <summary>Creates the exported renderers for the elements of a shown page.</summary>
         public static void Render(Element element)
@@ -279,7 +279,7 @@ namespace Phone
                     var renderer = (IVisualElementRenderer)Activator.CreateInstance(rendererType, Forms.Context);
                     renderer.SetElement((VisualElement)element);
                 }
-            foreach (var child in ((IElementController)element).LogicalChildren.ToList())
+            foreach (var child in element.LogicalChildren.ToList())
                 Render(child);
         }
     }
