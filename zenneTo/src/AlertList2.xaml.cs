@@ -482,12 +482,7 @@ namespace zenneTo
             {
                 commError = true;
             }
-            Device.BeginInvokeOnMainThread(() => {
-                if (commError && !networkErrorShown)
-                {
-                    DisplayAlert("Network error", "Try again later", "OK");
-                }
-            });
+            ShowSaveError(commError);
 
             MessagingCenter.Send(new AlertSaveCompletedMessage { }, "AlertSaveCompletedMessage");
         }
@@ -574,6 +569,17 @@ namespace zenneTo
             });
         }
 
+        // A delete or save that did not land is told, unless the load error already was
+        void ShowSaveError(bool commError)
+        {
+            Device.BeginInvokeOnMainThread(() => {
+                if (commError && !networkErrorShown)
+                {
+                    DisplayAlert("Network error", "Try again later", "OK");
+                }
+            });
+        }
+
         private async void Save_Alert(string alertType, string alertDetail, string placeName, int limit)
         {
             if (myInfo.SubscriptionType == 0)
@@ -633,12 +639,7 @@ namespace zenneTo
             {
                 commError = true;
             }
-            Device.BeginInvokeOnMainThread(() => {
-                if (commError && !networkErrorShown)
-                {
-                    DisplayAlert("Network error", "Try again later", "OK");
-                }
-            });
+            ShowSaveError(commError);
             MessagingCenter.Send(new AlertSaveCompletedMessage { }, "AlertSaveCompletedMessage");
         }
     }
